@@ -63,4 +63,13 @@ namespace VelviRio.Shared
         PartialCheckin = 1,
         AllCheckedIn = 2
     }
+
+    /// <summary>
+    /// What the search text of a barcode search is matched against; the value is sent.
+    /// </summary>
+    public enum SearchMode
+    {
+        ParticipantName = 0,
+        OrderDetailID = 1
+    }
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using AppService;
 using FensazoApp.Shared;
 
@@ -362,7 +363,7 @@ namespace VelviRio.Shared
             return result;
         }
 
-        public async Task<BarcodeResult> SearchBarcodeOrders(string searchString, SearchMode mode,string eventIDs)
+        public async Task<BarcodeResult> SearchBarcodeOrders(string searchString, SearchMode mode,string eventIDs = "")
         {
             var query = PathManager.PrepareQuery(string.Format("search_v2?searchString={0}&searchType={1}&eventIDs={2}", searchString, (int)mode,eventIDs));
             var connect = new WsConnect("barcoderesults",true);
@@ -842,8 +843,8 @@ namespace VelviRio.Shared
             try
             {
                 // The parsed object replaces the instance that received the copied status, so on
-                // this path IsSuccess and Error start from a fresh BarcodeResult rather than from
-                // the transport response.
+                // this path IsSuccess and Error start from a fresh BarcodeResult, and only a found
+                // order sets IsSuccess.
                 result = (from c in response.ResponseXml.Elements("BarcodeResult")
                           select new BarcodeResult
                           {
@@ -883,6 +884,7 @@ namespace VelviRio.Shared
                                                             Name = x.Element("Name").Value,
                                                             Id = x.Element("Id").Value.ToInt()
                                                         }).ToList();
+                    result.IsSuccess = true;
                 }
 
                 // The order-level status is derived from the detail statuses just parsed, so it

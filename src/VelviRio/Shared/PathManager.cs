@@ -7,7 +7,7 @@ namespace VelviRio.Shared
     /// </summary>
     public class PathManager
     {
-        const string basePath = "https://appservice.example/appservice/";
+        static readonly string basePath = Environment.GetEnvironmentVariable("APPSERVICE_URL") ?? "https://appservice.example/appservice/";
 
         /// <summary>
         /// Shared by all callers; stays null until SetToken runs, and then queries go out without a
