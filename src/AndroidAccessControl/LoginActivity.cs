@@ -160,12 +160,12 @@ namespace AndroidAccessControl
 			}
 			else
 			{
+				// Computed before SetUserData stores the new affid; read after the call, it would
+				// compare the value with itself and always be false.
+				var wasFirstAffidLogin = affid != SettingsManager.Instance.AffID;
+
 				SettingsManager.Instance.SetUserData(response.FullName, username, password, 
 					response.ClubCount, affid, affName, affCount, response.Token);
-
-				// This must be computed before SetUserData stores the new affid, or it would
-				// always be false; read after the call, it compares the value with itself.
-				var wasFirstAffidLogin = affid != SettingsManager.Instance.AffID;
 
 				SettingsManager.Instance.Currency = response.Currency;
 
