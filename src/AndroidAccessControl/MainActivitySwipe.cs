@@ -76,11 +76,9 @@ namespace AndroidAccessControl
             _tabLayout = FindViewById <TabLayout> (Resource.Id.tabLayout);
             _tabLayout.SetupWithViewPager(_viewPager);
 
-            // Reads "tab", while OnSaveInstanceState writes "POS", so restoring from the bundle
-            // here gives the default of 0.
             if (bundle != null) 
             {
-                var t = bundle.GetInt ("tab");
+                var t = bundle.GetInt ("POS");
                 _viewPager.SetCurrentItem (t, true);
             }
             else
@@ -97,13 +95,9 @@ namespace AndroidAccessControl
             this.StartActivity (intent);
         }
 
-        /// <summary>
-        /// This overload with a PersistableBundle is only called for activities that persist across
-        /// reboots.
-        /// </summary>
-        public override void OnSaveInstanceState (Bundle outState, PersistableBundle outPersistentState)
+        protected override void OnSaveInstanceState (Bundle outState)
         {
-            base.OnSaveInstanceState (outState, outPersistentState);
+            base.OnSaveInstanceState (outState);
             outState.PutInt ("POS", _tabLayout.SelectedTabPosition);
         }
 

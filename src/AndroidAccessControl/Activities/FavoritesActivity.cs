@@ -124,19 +124,18 @@ namespace AndroidAccessControl.Activities
         void Android.Widget.AbsListView.IMultiChoiceModeListener.OnItemCheckedStateChanged(ActionMode mode, int position, long id, bool @checked)
         {
             
-            // Selection is keyed by EventID, not position, so the list may not hold the same event
-            // twice.
+            // Selection is keyed by FavoriteID, the id RemoveFavoriteEvents sends.
             var item = _events[position];
 
             if(@checked)
             {
-                if (_selectedItems.Contains(item.EventID) == false)
-                    _selectedItems.Add(item.EventID);
+                if (_selectedItems.Contains(item.FavoriteID) == false)
+                    _selectedItems.Add(item.FavoriteID);
             }
             else
             {
-                if (_selectedItems.Contains(item.EventID))
-                    _selectedItems.Remove(item.EventID);
+                if (_selectedItems.Contains(item.FavoriteID))
+                    _selectedItems.Remove(item.FavoriteID);
             }
             
             mode.Title = string.Format("{0} events selected", _selectedItems.Count);
@@ -168,7 +167,7 @@ namespace AndroidAccessControl.Activities
             // OnItemCheckedStateChanged keeps the set in sync.
             if (_editMode)
             {
-                bool @checked = _selectedItems.Contains(item.EventID);
+                bool @checked = _selectedItems.Contains(item.FavoriteID);
                 _listView.SetItemChecked(e.Position, !@checked);
 
                 System.Console.WriteLine("Item was handled");
