@@ -24,7 +24,7 @@ namespace AndroidAccessControl
     /// Shows one ticket line. With "accesscontrol" set it also lets staff check that single line in
     /// or out. The line comes from ApplicationManager, never from the intent extras.
     /// </summary>
-    [Activity(Label = "@string/page_title_participant", Icon = "@drawable/action_icon")]
+    [Activity(Label = "@string/page_title_participant", Icon = "@drawable/action_icon", ParentActivity = typeof(SearchActivity))]
     public class Participant : AppCompatActivity
     {
         private BarCodeDetail _detail;
@@ -173,7 +173,7 @@ namespace AndroidAccessControl
         /// </summary>
         private async void GetDetails()
         {
-            var response = await ParticipantService.Instance.GetAttendeeDetails(_detail.OrderDetailID, Application.Context.Resources.GetString(Resource.String.defaultcheckoutturkish), Application.Context.Resources.GetString(Resource.String.msg_error_api));
+            var response = await ParticipantService.Instance.GetAttendeeDetails(_detail.OrderDetailID, Application.Context.Resources.GetString(Resource.String.defaultcheckoutturkish), Application.Context.Resources.GetString(Resource.String.str_no));
             if (response.IsSuccess)
             {
                 _details = response.Details;

@@ -881,6 +881,9 @@ namespace AndroidAccessControl
 			// aapt resource value: 0x7F080074
 			public const int toast_error = 2131230836;
 			
+			// aapt resource value: 0x7F080075
+			public const int str_no = 2131230837;
+			
 			private String()
 			{
 			}
