@@ -129,6 +129,7 @@ namespace AndroidAccessControl
                     msg = string.Format(Application.Context.Resources.GetString(Resource.String.message_checkout_success), _detail.ParticipantName);
                     Util.PlaySound(this, Resource.Raw.checkedOut);
                 }
+                Util.ShowToast(msg, false);
 
                 // After success the status is changed here and not fetched again. SetStatus and
                 // SetAdapter then redraw the button text, its background and the status row.
