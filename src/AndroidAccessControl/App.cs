@@ -14,8 +14,10 @@ namespace AndroidAccessControl
         public App(System.IntPtr ptr, JniHandleOwnership ownership) : base(ptr, ownership) { }
         public override void OnCreate()
         {
-            // Runs before base.OnCreate, so culture is applied first.
+            // Runs before base.OnCreate, so culture and the resources' language are applied
+            // before the first activity resolves its label.
             ApplicationManager.Instance.SetCulture();
+            ApplicationManager.SetupLanguage(this);
             base.OnCreate();
         }
     }
