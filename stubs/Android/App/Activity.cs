@@ -21,7 +21,6 @@ namespace Android.App
         public static Context Context { get; internal set; }
 
         public virtual void OnCreate() { }
-        public virtual void OnTerminate() { }
     }
 
     public class ActionBar : Java.Lang.Object
@@ -85,9 +84,6 @@ namespace Android.App
             if (fragments != null) outState.PutBundle("android:fragments", fragments);
         }
 
-        /// <summary>Called only for activities that persist across reboots (persistableMode), so never here.</summary>
-        public virtual void OnSaveInstanceState(Bundle outState, PersistableBundle outPersistentState) => OnSaveInstanceState(outState);
-
         public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
         public virtual bool OnPrepareOptionsMenu(IMenu menu) => true;
         public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
@@ -99,14 +95,11 @@ namespace Android.App
         public virtual Intent Intent { get => _intent; set => _intent = value; }
         public bool IsFinishing { get; internal set; }
         public bool IsDestroyed => State == ActivityState.Destroyed;
-        public Application Application => Phone.App;
 
         public string Title
         {
             get => _title;
-            set { _title = value; if (this is Android.Support.V7.App.AppCompatActivity a) a.OnTitleChangedInternal(value); }
         }
-        public void SetTitle(int titleId) => Title = Resources.GetString(titleId);
 
         public virtual LayoutInflater LayoutInflater => LayoutInflater.FromContext(this);
         public virtual MenuInflater MenuInflater => new MenuInflater(this);
@@ -134,22 +127,11 @@ namespace Android.App
 
         public override void StartActivity(Intent intent) => ActivityManager.StartActivity(this, intent, -1);
         public void StartActivityForResult(Intent intent, int requestCode) => ActivityManager.StartActivity(this, intent, requestCode);
-        public void StartActivityForResult(Type activityType, int requestCode) => StartActivityForResult(new Intent(this, activityType), requestCode);
 
-        public void SetResult(Result resultCode) { ResultCode = resultCode; ResultData = null; }
         public void SetResult(Result resultCode, Intent data) { ResultCode = resultCode; ResultData = data; }
 
         public virtual void Finish() => ActivityManager.Finish(this);
         public virtual void Recreate() => ActivityManager.Recreate(this);
-
-        public void RunOnUiThread(Action action)
-        {
-            if (UiLoop.Main.IsUiThread) action(); else UiLoop.Main.Post(action);
-        }
-
-        public void InvalidateOptionsMenu() { OptionsMenuInvalid = true; ActivityManager.RequestLayout(); }
-
-        public void RequestPermissions(string[] permissions, int requestCode) => Phone.RequestPermissions(this, permissions, requestCode);
 
         internal ActionMode CurrentActionMode => ActionModeImpl;
 
@@ -274,7 +256,6 @@ namespace Android.App
 
         public IListAdapter ListAdapter
         {
-            get => ListView.Adapter;
             set => ListView.Adapter = value;
         }
 

@@ -17,7 +17,6 @@ namespace Android.App
         internal readonly Activity Owner;
         internal readonly FrameLayout Content;
         internal string TitleText;
-        internal bool Cancelable = true;
         bool _created;
 
         public Dialog(Context context) : this(context, 0) { }
@@ -32,9 +31,6 @@ namespace Android.App
         public bool IsShowing { get; private set; }
         public LayoutInflater LayoutInflater => LayoutInflater.FromContext(Context);
 
-        public event EventHandler DismissEvent;
-        public event EventHandler CancelEvent;
-
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
         protected virtual void OnStop() { }
@@ -47,13 +43,8 @@ namespace Android.App
         public virtual void SetContentView(View view) { Content.RemoveAllViews(); Content.AddView(view); }
 
         public virtual void SetTitle(int titleId) => TitleText = Context.Resources.GetString(titleId);
-        public void SetTitle(string title) => TitleText = title;
 
-        public View FindViewById(int id) => Content.FindViewById(id);
         public T FindViewById<T>(int id) where T : View => Content.FindViewById<T>(id);
-
-        public void SetCancelable(bool flag) => Cancelable = flag;
-        public void SetCanceledOnTouchOutside(bool cancel) { }
 
         public virtual void Show()
         {
@@ -73,17 +64,15 @@ namespace Android.App
             IsShowing = false;
             Owner.Dialogs.Remove(this);
             OnStop();
-            DismissEvent?.Invoke(this, EventArgs.Empty);
         }
 
         public virtual void Cancel()
         {
-            CancelEvent?.Invoke(this, EventArgs.Empty);
             Dismiss();
         }
 
         /// <summary>Back pressed while the dialog shows.</summary>
-        internal void OnBack() { if (Cancelable) Cancel(); }
+        internal void OnBack() { Cancel(); }
 
         /// <summary>The activity went away under a showing dialog (Android logs a leaked window and removes it).</summary>
         internal void DismissLeaked()
@@ -98,15 +87,11 @@ namespace Android.App
     internal sealed class AlertParams
     {
         internal string Title, Message;
-        internal View View;
-        internal int ViewLayout;
         internal string[] Items;
-        internal IListAdapter Adapter;
         internal int CheckedItem = -2;
         internal EventHandler<DialogClickEventArgs> ItemsHandler;
         internal readonly Dictionary<int, (string text, EventHandler<DialogClickEventArgs> handler)> Buttons =
             new Dictionary<int, (string, EventHandler<DialogClickEventArgs>)>();
-        internal bool Cancelable = true;
 
         internal static int ButtonId(int which) => ResourceTable.Current.GetIdentifier("id",
             which == (int)DialogButtonType.Positive ? "positive" : which == (int)DialogButtonType.Negative ? "negative" : "neutral", true);
@@ -115,17 +100,14 @@ namespace Android.App
         {
             var ctx = d.Context;
             d.TitleText = Title;
-            d.Cancelable = Cancelable;
             var root = new LinearLayout(ctx);
             if (Message != null) root.AddView(new TextView(ctx) { Id = Android.Resource.Id.Message, Text = Message });
-            var view = View ?? (ViewLayout != 0 ? LayoutInflater.FromContext(ctx).Inflate(ViewLayout, null, false) : null);
-            if (view != null) root.AddView(view);
-            if (Items != null || Adapter != null)
+            if (Items != null)
             {
                 var single = CheckedItem >= -1;
                 var list = new ListView(ctx) { Id = ResourceTable.Current.GetIdentifier("id", "items", true) };
                 if (single) list.ChoiceMode = ChoiceMode.Single;
-                list.Adapter = Adapter ?? new ArrayAdapter(ctx,
+                list.Adapter = new ArrayAdapter(ctx,
                     single ? Android.Resource.Layout.SelectDialogSingleChoice : Android.Resource.Layout.SelectDialogItem, Items);
                 if (CheckedItem >= 0) list.SetItemChecked(CheckedItem, true);
                 var handler = ItemsHandler;
@@ -163,40 +145,23 @@ namespace Android.App
             P?.Apply(this);
         }
 
-        public void SetMessage(string message) { if (P != null) P.Message = message; }
-        public Button GetButton(int whichButton) => FindViewById<Button>(AlertParams.ButtonId(whichButton));
-        public ListView ListView => FindViewById<ListView>(ResourceTable.Current.GetIdentifier("id", "items", true));
-
         public class Builder : Java.Lang.Object
         {
             readonly Context _context;
             readonly AlertParams P = new AlertParams();
 
             public Builder(Context context) { _context = context; }
-            public Builder(Context context, int themeResId) { _context = context; }
 
-            public Context Context => _context;
             string S(int id) => _context.Resources.GetString(id);
 
             public Builder SetTitle(int titleId) { P.Title = S(titleId); return this; }
             public Builder SetTitle(string title) { P.Title = title; return this; }
             public Builder SetMessage(int messageId) { P.Message = S(messageId); return this; }
-            public Builder SetMessage(string message) { P.Message = message; return this; }
-            public Builder SetIcon(int iconId) => this;
-            public Builder SetCancelable(bool cancelable) { P.Cancelable = cancelable; return this; }
-            public Builder SetView(View view) { P.View = view; return this; }
-            public Builder SetView(int layoutResId) { P.ViewLayout = layoutResId; return this; }
             public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetPositiveButton(S(textId), handler);
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { P.Buttons[(int)DialogButtonType.Positive] = (text, handler); return this; }
             public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNegativeButton(S(textId), handler);
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { P.Buttons[(int)DialogButtonType.Negative] = (text, handler); return this; }
-            public Builder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNeutralButton(S(textId), handler);
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { P.Buttons[(int)DialogButtonType.Neutral] = (text, handler); return this; }
-            public Builder SetItems(int itemsId, EventHandler<DialogClickEventArgs> handler) => SetItems(_context.Resources.GetStringArray(itemsId), handler);
-            public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { P.Items = items; P.ItemsHandler = handler; return this; }
-            public Builder SetAdapter(IListAdapter adapter, EventHandler<DialogClickEventArgs> handler) { P.Adapter = adapter; P.ItemsHandler = handler; return this; }
             public Builder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler) { P.Items = items; P.CheckedItem = checkedItem; P.ItemsHandler = handler; return this; }
-            public Builder SetSingleChoiceItems(int itemsId, int checkedItem, EventHandler<DialogClickEventArgs> handler) => SetSingleChoiceItems(_context.Resources.GetStringArray(itemsId), checkedItem, handler);
 
             public AlertDialog Create() => new AlertDialog(_context) { P = P };
             public AlertDialog Show() { var d = Create(); d.Show(); return d; }

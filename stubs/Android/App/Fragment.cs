@@ -15,24 +15,8 @@ namespace Android.App
         public Fragment() { }
 
         public Activity Activity => _rec.Host;
-        public Context Context => _rec.Host;
         public Android.Content.Res.Resources Resources => (Activity ?? throw new InvalidOperationException($"Fragment {GetType().Name} not attached to Activity")).Resources;
-        public View View => _rec.View;
-        public bool IsAdded => _rec.Host != null && !_rec.Removing;
-        public bool IsResumed => _rec.State == FragmentHost.Resumed;
-        public string Tag => _rec.Tag;
-        public Bundle Arguments { get; set; }
         public bool HasOptionsMenu { get; private set; }
-        public void SetHasOptionsMenu(bool hasMenu) => HasOptionsMenu = hasMenu;
-        public string GetString(int resId) => Resources.GetString(resId);
-
-        public void StartActivity(Intent intent) => Activity.StartActivity(intent);
-        public void StartActivityForResult(Intent intent, int requestCode)
-        {
-            var code = ((Activity.FragmentRequests.Count + 1) << 16) | (requestCode & 0xffff);
-            Activity.FragmentRequests[code] = this;
-            ActivityManager.StartActivity(Activity, intent, code);
-        }
 
         public virtual void OnAttach(Context context) { }
         public virtual void OnCreate(Bundle savedInstanceState) { }
@@ -71,9 +55,6 @@ namespace Android.App
         readonly FragmentHost _host;
         internal FragmentManager(FragmentHost host) { _host = host; }
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(_host);
-        public Fragment FindFragmentByTag(string tag) => _host.FindByTag(tag) as Fragment;
-        public Fragment FindFragmentById(int id) => _host.FindById(id) as Fragment;
-        public bool ExecutePendingTransactions() { _host.ExecPending(); return true; }
     }
 
     /// <summary>Collects add/replace/remove operations; Commit runs them on the UI loop (at the latest when the activity starts).</summary>
@@ -85,20 +66,12 @@ namespace Android.App
 
         internal FragmentTransaction(FragmentHost host) { _host = host; }
 
-        public FragmentTransaction Add(int containerViewId, Fragment fragment) => Add(containerViewId, fragment, null);
-        public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag)
-        {
-            _ops += () => _host.Add(fragment, _host.Activity.FindViewById(containerViewId) as ViewGroup, containerViewId, tag);
-            return this;
-        }
         public FragmentTransaction Replace(int containerViewId, Fragment fragment) => Replace(containerViewId, fragment, null);
         public FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag)
         {
             _ops += () => _host.Replace(containerViewId, fragment, tag);
             return this;
         }
-        public FragmentTransaction Remove(Fragment fragment) { _ops += () => _host.Remove(fragment); return this; }
-        public FragmentTransaction AddToBackStack(string name) => this;
 
         public int Commit()
         {
@@ -107,6 +80,5 @@ namespace Android.App
             _host.Enqueue(_ops);
             return 0;
         }
-        public int CommitAllowingStateLoss() => Commit();
     }
 }

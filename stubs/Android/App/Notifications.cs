@@ -20,20 +20,16 @@ namespace Android.App
     {
         internal NotificationManager() { }
         public void Notify(int id, Notification notification) => Phone.Notify(id, notification);
-        public void Cancel(int id) => Phone.CancelNotification(id);
     }
 
     [Flags]
-    public enum PendingIntentFlags { OneShot = 0x40000000, NoCreate = 0x20000000, CancelCurrent = 0x10000000, UpdateCurrent = 0x08000000, Immutable = 0x04000000 }
+    public enum PendingIntentFlags { UpdateCurrent = 0x08000000 }
 
     /// <summary>Intents to start later: one activity, or a back stack of them (TaskStackBuilder).</summary>
     public sealed class PendingIntent : Java.Lang.Object
     {
         internal readonly Intent[] Intents;
         PendingIntent(Intent[] intents) { Intents = intents; }
-
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
-            => new PendingIntent(new[] { new Intent(intent) });
 
         internal static PendingIntent ForActivities(Intent[] intents) => new PendingIntent(intents);
 
@@ -65,9 +61,6 @@ namespace Android.Media
             Phone.Event($"sound: {_name}");
             UiLoop.Main.Post(() => Completion?.Invoke(this, EventArgs.Empty));
         }
-        public void Stop() { }
         public void Release() { }
-        public void Reset() { }
-        public bool IsPlaying => false;
     }
 }

@@ -18,7 +18,6 @@ namespace Android.Support.V7.Widget
         public string Title { get; set; }
         public string Subtitle { get; set; }
         public void SetTitle(int resId) => Title = Context.Resources.GetString(resId);
-        public void SetSubtitle(int resId) => Subtitle = Context.Resources.GetString(resId);
 
         internal override void ApplyAttributes(XElement e, ResourceTable res, Java.Util.Locale locale)
         {
@@ -42,13 +41,6 @@ namespace Android.Support.V7.App
 
         internal bool HomeAsUp { get; set; }
         internal Android.Support.V7.Widget.Toolbar Toolbar => _toolbar;
-
-        public string Title { get => _toolbar.Title; set => _toolbar.Title = value; }
-        public string Subtitle { get => _toolbar.Subtitle; set => _toolbar.Subtitle = value; }
-        public void SetTitle(int resId) => _toolbar.SetTitle(resId);
-        public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => HomeAsUp = showHomeAsUp;
-        public void SetHomeButtonEnabled(bool enabled) { }
-        public void SetDisplayShowHomeEnabled(bool showHome) { }
     }
 
     public class AppCompatActivity : Android.Support.V4.App.FragmentActivity
@@ -65,13 +57,6 @@ namespace Android.Support.V7.App
             if (toolbar.Title == null) toolbar.Title = Title;
             OptionsMenuInvalid = true;
         }
-
-        internal void OnTitleChangedInternal(string title)
-        {
-            if (_bar != null) _bar.Title = title;
-        }
-
-        public void SupportInvalidateOptionsMenu() => InvalidateOptionsMenu();
     }
 }
 
@@ -81,11 +66,9 @@ namespace Android.Support.Design.Widget
     {
         public sealed class Tab : Java.Lang.Object
         {
-            internal Tab(TabLayout parent, int position, string text) { _parent = parent; Position = position; Text = text; }
-            readonly TabLayout _parent;
+            internal Tab(int position, string text) { Position = position; Text = text; }
             public int Position { get; }
             public string Text { get; set; }
-            public void Select() => _parent.SelectTab(Position);
         }
 
         sealed class PageListener : Java.Lang.Object, Android.Support.V4.View.ViewPager.IOnPageChangeListener
@@ -106,7 +89,6 @@ namespace Android.Support.Design.Widget
 
         public int TabCount => _tabs.Count;
         public int SelectedTabPosition => _tabs.Count == 0 ? -1 : _selected;
-        public Tab GetTabAt(int index) => index >= 0 && index < _tabs.Count ? _tabs[index] : null;
         internal IReadOnlyList<Tab> Tabs => _tabs;
 
         /// <summary>One tab per page titled by the adapter's page title; selecting a tab shows its page and the reverse.</summary>
@@ -117,7 +99,7 @@ namespace Android.Support.Design.Widget
             _tabs.Clear();
             if (viewPager?.Adapter == null) return;
             for (int i = 0; i < viewPager.Adapter.Count; i++)
-                _tabs.Add(new Tab(this, i, viewPager.Adapter.GetPageTitle(i)));
+                _tabs.Add(new Tab(i, viewPager.Adapter.GetPageTitle(i)));
             _selected = viewPager.CurrentItem;
             _listener = new PageListener(this);
             viewPager.AddOnPageChangeListener(_listener);
