@@ -9,17 +9,8 @@ namespace Android.Graphics
     {
         readonly int _argb;
         public Color(int argb) { _argb = argb; }
-        public Color(byte r, byte g, byte b) : this(r, g, b, 255) { }
-        public Color(byte r, byte g, byte b, byte a) { _argb = (a << 24) | (r << 16) | (g << 8) | b; }
-        public Color(int r, int g, int b) : this((byte)r, (byte)g, (byte)b) { }
 
         public byte A => (byte)(_argb >> 24);
-        public byte R => (byte)(_argb >> 16);
-        public byte G => (byte)(_argb >> 8);
-        public byte B => (byte)_argb;
-        public int ToArgb() => _argb;
-
-        public static implicit operator int(Color c) => c._argb;
 
         /// <summary>#RGB, #ARGB, #RRGGBB or #AARRGGBB, as Android's Color.parseColor and color resources take them.</summary>
         public static Color ParseColor(string colorString)
@@ -38,24 +29,11 @@ namespace Android.Graphics
             return new Color(unchecked((int)uint.Parse(s, NumberStyles.HexNumber)));
         }
 
-        public static Color Black => new Color(unchecked((int)0xFF000000));
-        public static Color White => new Color(unchecked((int)0xFFFFFFFF));
-        public static Color Red => new Color(unchecked((int)0xFFFF0000));
-        public static Color Green => new Color(unchecked((int)0xFF008000));
-        public static Color Blue => new Color(unchecked((int)0xFF0000FF));
-        public static Color Gray => new Color(unchecked((int)0xFF808080));
-        public static Color DarkGray => new Color(unchecked((int)0xFFA9A9A9));
-        public static Color LightGray => new Color(unchecked((int)0xFFD3D3D3));
         public static Color DarkSlateGray => new Color(unchecked((int)0xFF2F4F4F));
-        public static Color Orange => new Color(unchecked((int)0xFFFFA500));
-        public static Color Yellow => new Color(unchecked((int)0xFFFFFF00));
-        public static Color Transparent => new Color(0);
 
         public bool Equals(Color other) => other._argb == _argb;
         public override bool Equals(object obj) => obj is Color c && Equals(c);
         public override int GetHashCode() => _argb;
-        public static bool operator ==(Color a, Color b) => a._argb == b._argb;
-        public static bool operator !=(Color a, Color b) => a._argb != b._argb;
 
         /// <summary>#RRGGBB (with alpha first when not opaque).</summary>
         public override string ToString() => A == 255 ? $"#{_argb & 0xFFFFFF:X6}" : $"#{(uint)_argb:X8}";
@@ -72,7 +50,6 @@ namespace Android.Graphics.Drawables
 
     public class ColorDrawable : Drawable
     {
-        public ColorDrawable() { }
         public ColorDrawable(Color color) { Color = color; Name = color.ToString(); }
         public Color Color { get; set; }
     }

@@ -10,7 +10,6 @@ namespace Android.Content
     {
         public const string NotificationService = "notification";
         public const string InputMethodService = "input_method";
-        public const string ConnectivityService = "connectivity";
 
         protected Context() { }
         protected Context(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) { }
@@ -21,13 +20,10 @@ namespace Android.Content
         public abstract string PackageName { get; }
         public abstract Java.Lang.Object GetSystemService(string name);
         public abstract void StartActivity(Intent intent);
-        public abstract ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode);
 
         public string GetString(int resId) => Resources.GetString(resId);
         public void StartActivity(Type type) => StartActivity(new Intent(this, type));
     }
-
-    public enum FileCreationMode { Private = 0, WorldReadable = 1, WorldWriteable = 2, Append = 32768, MultiProcess = 4 }
 
     public class ContextWrapper : Context
     {
@@ -48,7 +44,6 @@ namespace Android.Content
         public override string PackageName => Base.PackageName;
         public override Java.Lang.Object GetSystemService(string name) => Base.GetSystemService(name);
         public override void StartActivity(Intent intent) => Android.Host.ActivityManager.StartActivity(this, intent, -1);
-        public override ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => Base.GetSharedPreferences(name, mode);
     }
 
     [Flags]
@@ -57,10 +52,7 @@ namespace Android.Content
         NoHistory = 0x40000000,
         SingleTop = 0x20000000,
         NewTask = 0x10000000,
-        MultipleTask = 0x08000000,
         ClearTop = 0x04000000,
-        ReorderToFront = 0x00020000,
-        NoAnimation = 0x00010000,
         ClearTask = 0x00008000,
         TaskOnHome = 0x00004000,
     }
@@ -69,8 +61,6 @@ namespace Android.Content
     {
         public const string ActionView = "android.intent.action.VIEW";
         public const string ActionMain = "android.intent.action.MAIN";
-        public const string ActionSearch = "android.intent.action.SEARCH";
-        public const string CategoryLauncher = "android.intent.category.LAUNCHER";
 
         Bundle _extras;
 
@@ -89,21 +79,16 @@ namespace Android.Content
         public ActivityFlags Flags { get; set; }
         internal Type ComponentType { get; set; }
 
-        public Intent SetAction(string action) { Action = action; return this; }
-        public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
         public Intent SetClass(Context packageContext, Type type) { ComponentType = type; return this; }
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
-        public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
 
         Bundle E => _extras ??= new Bundle();
         /// <summary>A copy of the extras, or null when there are none (as Android's getExtras()).</summary>
         public Bundle Extras => _extras == null ? null : new Bundle(_extras);
-        public bool HasExtra(string name) => _extras?.ContainsKey(name) == true;
 
         public Intent PutExtra(string name, string value) { E.PutString(name, value); return this; }
         public Intent PutExtra(string name, int value) { E.PutInt(name, value); return this; }
         public Intent PutExtra(string name, bool value) { E.PutBoolean(name, value); return this; }
-        public Intent PutExtras(Bundle extras) { foreach (var kv in extras.Map) E.Map[kv.Key] = kv.Value; return this; }
 
         public string GetStringExtra(string name) => _extras?.GetString(name);
         public int GetIntExtra(string name, int defaultValue) => _extras == null ? defaultValue : _extras.GetInt(name, defaultValue);
@@ -126,24 +111,16 @@ namespace Android.Content
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class BroadcastReceiverAttribute : Attribute
     {
-        public bool Enabled { get; set; } = true;
-        public bool Exported { get; set; }
-        public string Label { get; set; }
-        public string Name { get; set; }
         public string Permission { get; set; }
     }
 
     public interface ISharedPreferences : Android.Runtime.IJavaObject
     {
-        IDictionary<string, object> All { get; }
         bool Contains(string key);
         ISharedPreferencesEditor Edit();
         bool GetBoolean(string key, bool defValue);
-        float GetFloat(string key, float defValue);
         int GetInt(string key, int defValue);
-        long GetLong(string key, long defValue);
         string GetString(string key, string defValue);
-        ICollection<string> GetStringSet(string key, ICollection<string> defValues);
         void RegisterOnSharedPreferenceChangeListener(ISharedPreferencesOnSharedPreferenceChangeListener listener);
         void UnregisterOnSharedPreferenceChangeListener(ISharedPreferencesOnSharedPreferenceChangeListener listener);
     }
@@ -151,14 +128,10 @@ namespace Android.Content
     public interface ISharedPreferencesEditor : Android.Runtime.IJavaObject
     {
         void Apply();
-        ISharedPreferencesEditor Clear();
         bool Commit();
         ISharedPreferencesEditor PutBoolean(string key, bool value);
-        ISharedPreferencesEditor PutFloat(string key, float value);
         ISharedPreferencesEditor PutInt(string key, int value);
-        ISharedPreferencesEditor PutLong(string key, long value);
         ISharedPreferencesEditor PutString(string key, string value);
-        ISharedPreferencesEditor PutStringSet(string key, ICollection<string> values);
         ISharedPreferencesEditor Remove(string key);
     }
 
@@ -169,13 +142,7 @@ namespace Android.Content
 
     public interface IDialogInterface : Android.Runtime.IJavaObject
     {
-        void Cancel();
         void Dismiss();
-    }
-
-    public interface IDialogInterfaceOnClickListener : Android.Runtime.IJavaObject
-    {
-        void OnClick(IDialogInterface dialog, int which);
     }
 
     public class DialogClickEventArgs : EventArgs

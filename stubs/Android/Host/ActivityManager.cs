@@ -316,7 +316,6 @@ namespace Android.Host
         public override string PackageName => ResourceTable.Current.PackageName;
         public override Java.Lang.Object GetSystemService(string name) => Phone.GetSystemService(name);
         public override void StartActivity(Intent intent) => ActivityManager.StartActivity(this, intent, -1);
-        public override ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => SharedPrefs.Get(name);
     }
 
     internal sealed class PackageManagerImpl : PackageManager

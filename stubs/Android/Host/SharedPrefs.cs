@@ -82,18 +82,10 @@ namespace Android.Host
             }
         }
 
-        public IDictionary<string, object> All { get { lock (_map) return new Dictionary<string, object>(_map); } }
         public bool Contains(string key) { lock (_map) return _map.ContainsKey(key); }
         public bool GetBoolean(string key, bool defValue) => Get(key, defValue);
-        public float GetFloat(string key, float defValue) => Get(key, defValue);
         public int GetInt(string key, int defValue) => Get(key, defValue);
-        public long GetLong(string key, long defValue) => Get(key, defValue);
         public string GetString(string key, string defValue) => Get(key, defValue);
-        public ICollection<string> GetStringSet(string key, ICollection<string> defValues)
-        {
-            var v = Get<ICollection<string>>(key, null);
-            return v == null ? defValues : new List<string>(v);
-        }
 
         public void RegisterOnSharedPreferenceChangeListener(ISharedPreferencesOnSharedPreferenceChangeListener listener)
         {
@@ -108,12 +100,11 @@ namespace Android.Host
         public ISharedPreferencesEditor Edit() => new Editor(this);
 
         /// <summary>Applies an editor's changes; listeners hear each key whose value changed (on the UI loop).</summary>
-        void Apply(bool clear, Dictionary<string, object> changes)
+        void Apply(Dictionary<string, object> changes)
         {
             var changed = new List<string>();
             lock (_map)
             {
-                if (clear) _map.Clear();
                 foreach (var kv in changes)
                 {
                     _map.TryGetValue(kv.Key, out var old);
@@ -148,20 +139,15 @@ namespace Android.Host
         {
             readonly SharedPrefs _prefs;
             readonly Dictionary<string, object> _changes = new Dictionary<string, object>();
-            bool _clear;
             internal Editor(SharedPrefs prefs) { _prefs = prefs; }
 
             ISharedPreferencesEditor Put(string key, object value) { lock (_changes) _changes[key] = value; return this; }
             public ISharedPreferencesEditor PutBoolean(string key, bool value) => Put(key, value);
-            public ISharedPreferencesEditor PutFloat(string key, float value) => Put(key, value);
             public ISharedPreferencesEditor PutInt(string key, int value) => Put(key, value);
-            public ISharedPreferencesEditor PutLong(string key, long value) => Put(key, value);
             public ISharedPreferencesEditor PutString(string key, string value) => Put(key, value);
-            public ISharedPreferencesEditor PutStringSet(string key, ICollection<string> values) => Put(key, values?.ToList());
             public ISharedPreferencesEditor Remove(string key) => Put(key, null);
-            public ISharedPreferencesEditor Clear() { _clear = true; return this; }
-            public bool Commit() { _prefs.Apply(_clear, _changes); return true; }
-            public void Apply() => _prefs.Apply(_clear, _changes);
+            public bool Commit() { _prefs.Apply(_changes); return true; }
+            public void Apply() => _prefs.Apply(_changes);
         }
     }
 }

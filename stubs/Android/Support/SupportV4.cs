@@ -25,29 +25,12 @@ namespace Android.Support.V4.App
         public Fragment() { }
 
         public FragmentActivity Activity => _rec.Host as FragmentActivity;
-        public Context Context => _rec.Host;
-        public Android.Content.Res.Resources Resources => (_rec.Host ?? throw new InvalidOperationException($"Fragment {GetType().Name} not attached to a context.")).Resources;
-        public View View => _rec.View;
-        public bool IsAdded => _rec.Host != null && !_rec.Removing;
-        public bool IsResumed => _rec.State == FragmentHost.Resumed;
-        public string Tag => _rec.Tag;
-        public Bundle Arguments { get; set; }
         public bool HasOptionsMenu { get; private set; }
-        public void SetHasOptionsMenu(bool hasMenu) => HasOptionsMenu = hasMenu;
-        public string GetString(int resId) => Resources.GetString(resId);
 
         public void StartActivity(Intent intent)
         {
             if (_rec.Host == null) throw new InvalidOperationException($"Fragment {GetType().Name} not attached to Activity");
             _rec.Host.StartActivity(intent);
-        }
-
-        public void StartActivityForResult(Intent intent, int requestCode)
-        {
-            var host = _rec.Host ?? throw new InvalidOperationException($"Fragment {GetType().Name} not attached to Activity");
-            var code = ((host.FragmentRequests.Count + 1) << 16) | (requestCode & 0xffff);
-            host.FragmentRequests[code] = this;
-            ActivityManager.StartActivity(host, intent, code);
         }
 
         public virtual void OnAttach(Context context) { }
@@ -86,32 +69,6 @@ namespace Android.Support.V4.App
     {
         internal readonly FragmentHost Host;
         internal FragmentManager(FragmentHost host) { Host = host; }
-        public FragmentTransaction BeginTransaction() => new FragmentTransaction(Host);
-        public Fragment FindFragmentByTag(string tag) => Host.FindByTag(tag) as Fragment;
-        public Fragment FindFragmentById(int id) => Host.FindById(id) as Fragment;
-        public bool ExecutePendingTransactions() { Host.ExecPending(); return true; }
-    }
-
-    public class FragmentTransaction : Java.Lang.Object
-    {
-        readonly FragmentHost _host;
-        Action _ops = () => { };
-        internal FragmentTransaction(FragmentHost host) { _host = host; }
-
-        public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag = null)
-        {
-            _ops += () => _host.Add(fragment, _host.Activity.FindViewById(containerViewId) as ViewGroup, containerViewId, tag);
-            return this;
-        }
-        public FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag = null)
-        {
-            _ops += () => _host.Replace(containerViewId, fragment, tag);
-            return this;
-        }
-        public FragmentTransaction Remove(Fragment fragment) { _ops += () => _host.Remove(fragment); return this; }
-        public FragmentTransaction AddToBackStack(string name) => this;
-        public int Commit() { _host.Enqueue(_ops); return 0; }
-        public int CommitAllowingStateLoss() => Commit();
     }
 
     public class FragmentActivity : Android.App.Activity
@@ -139,8 +96,6 @@ namespace Android.Support.V4.App
             }
             return f;
         }
-
-        public override bool IsViewFromObject(View view, Java.Lang.Object @object) => (@object as Fragment)?.View == view;
     }
 
     public static class ActivityCompat
@@ -221,8 +176,6 @@ namespace Android.Support.V4.Content
     public static class ContextCompat
     {
         public static Permission CheckSelfPermission(Context context, string permission) => Phone.CheckPermission(permission);
-        public static int GetColor(Context context, int id) => context.Resources.GetColor(id).ToArgb();
-        public static Android.Graphics.Drawables.Drawable GetDrawable(Context context, int id) => context.Resources.GetDrawable(id);
     }
 }
 
@@ -230,13 +183,10 @@ namespace Android.Support.V4.View
 {
     public abstract class PagerAdapter : Java.Lang.Object
     {
-        internal event Action Changed;
         public abstract int Count { get; }
         public virtual Java.Lang.ICharSequence GetPageTitleFormatted(int position) => null;
         public string GetPageTitle(int position) => GetPageTitleFormatted(position)?.ToString();
         public virtual Java.Lang.Object InstantiateItem(ViewGroup container, int position) => throw new NotSupportedException("Required method instantiateItem was not overridden");
-        public abstract bool IsViewFromObject(Android.Views.View view, Java.Lang.Object @object);
-        public void NotifyDataSetChanged() => Changed?.Invoke();
     }
 
     public class ViewPager : ViewGroup
@@ -268,7 +218,7 @@ namespace Android.Support.V4.View
             }
         }
 
-        public int CurrentItem { get => _current; set => SetCurrentItem(value, true); }
+        public int CurrentItem { get => _current; }
 
         public void SetCurrentItem(int item, bool smoothScroll)
         {
@@ -282,7 +232,6 @@ namespace Android.Support.V4.View
 
         public void AddOnPageChangeListener(IOnPageChangeListener listener) => _listeners.Add(listener);
         public void RemoveOnPageChangeListener(IOnPageChangeListener listener) => _listeners.Remove(listener);
-        public int OffscreenPageLimit { get; set; } = 1;
 
         internal Android.Views.View CurrentPageView => _pages.TryGetValue(_current, out var v) ? v : null;
 
