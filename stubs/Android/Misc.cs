@@ -17,9 +17,5 @@ namespace Android.Provider
 {
     public sealed class Settings : Java.Lang.Object
     {
-        public sealed class Secure : Java.Lang.Object
-        {
-            public const string AndroidId = "android_id";
-        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Android.OS (Bundle, PersistableBundle, Handler, Looper, Debug) and
+// Stand-in for Mono.Android's Android.OS (Bundle, Debug) and
 // Android.Net (Uri) bindings.
 using System;
 using System.Collections.Generic;
@@ -24,10 +24,6 @@ namespace Android.OS
             return defaultValue;
         }
 
-        public bool ContainsKey(string key) => Map.ContainsKey(key);
-        public void Remove(string key) => Map.Remove(key);
-        public int Size() => Map.Count;
-        public bool IsEmpty => Map.Count == 0;
         public ICollection<string> KeySet() => Map.Keys.ToList();
         public Java.Lang.Object Get(string key) => Map.TryGetValue(key, out var v) ? Java.Lang.Object.Wrap(v) : null;
 
@@ -38,8 +34,6 @@ namespace Android.OS
         public int GetInt(string key) => Get(key, 0);
         public int GetInt(string key, int defaultValue) => Get(key, defaultValue);
         public string GetString(string key) => Get<string>(key, null);
-        public string GetString(string key, string defaultValue) => Get<string>(key, null) ?? defaultValue;
-        public bool GetBoolean(string key) => Get(key, false);
         public bool GetBoolean(string key, bool defaultValue) => Get(key, defaultValue);
 
         public override string ToString() => "Bundle[{" + string.Join(", ", Map.Select(kv => kv.Key + "=" + kv.Value)) + "}]";
@@ -51,28 +45,6 @@ namespace Android.OS
         public Bundle(Bundle b) : base(b) { }
         public void PutBundle(string key, Bundle value) => Map[key] = value;
         public Bundle GetBundle(string key) => Map.TryGetValue(key, out var v) ? v as Bundle : null;
-    }
-
-    public sealed class PersistableBundle : BaseBundle
-    {
-        public PersistableBundle() { }
-    }
-
-    public sealed class Looper : Java.Lang.Object
-    {
-        static readonly Looper s_main = new Looper();
-        public static Looper MainLooper => s_main;
-        public static Looper MyLooper() => Android.Host.UiLoop.Main?.IsUiThread == true ? s_main : null;
-    }
-
-    /// <summary>Posts work to the UI loop (the only looper of this device).</summary>
-    public class Handler : Java.Lang.Object
-    {
-        public Handler() { }
-        public Handler(Looper looper) { }
-        public bool Post(Action action) { Android.Host.UiLoop.Main.Post(action); return true; }
-        public bool PostDelayed(Action action, long delayMillis) { Android.Host.UiLoop.Main.PostDelayed(action, delayMillis); return true; }
-        public void RemoveCallbacks(Action action) => Android.Host.UiLoop.Main.RemoveCallbacks(action);
     }
 
     public sealed class Debug : Java.Lang.Object

@@ -13,8 +13,6 @@ namespace Android.Host
 
         readonly object _lock = new object();
         readonly Queue<(SendOrPostCallback cb, object state)> _queue = new Queue<(SendOrPostCallback, object)>();
-        readonly List<(DateTime due, long seq, Action action)> _timers = new List<(DateTime, long, Action)>();
-        long _timerSeq;
         int _asyncOps;
         readonly Thread _thread;
 
@@ -46,16 +44,6 @@ namespace Android.Host
 
         internal void Post(Action action) => Post(_ => action(), null);
 
-        internal void PostDelayed(Action action, long delayMillis)
-        {
-            lock (_lock) { _timers.Add((DateTime.UtcNow.AddMilliseconds(delayMillis), _timerSeq++, action)); Monitor.PulseAll(_lock); }
-        }
-
-        internal bool RemoveCallbacks(Action action)
-        {
-            lock (_lock) return _timers.RemoveAll(t => t.action == action) > 0;
-        }
-
         public override void Send(SendOrPostCallback d, object state)
         {
             if (IsUiThread) { d(state); return; }
@@ -78,14 +66,6 @@ namespace Android.Host
         {
             lock (_lock)
             {
-                var now = DateTime.UtcNow;
-                _timers.Sort((a, b) => a.due != b.due ? a.due.CompareTo(b.due) : a.seq.CompareTo(b.seq));
-                while (_timers.Count > 0 && _timers[0].due <= now)
-                {
-                    var t = _timers[0];
-                    _timers.RemoveAt(0);
-                    _queue.Enqueue((_ => t.action(), null));
-                }
                 if (_queue.Count > 0) { item = _queue.Dequeue(); return true; }
                 item = default;
                 return false;
@@ -103,7 +83,7 @@ namespace Android.Host
         {
             lock (_lock)
             {
-                if (_queue.Count > 0 || _timers.Count > 0) return true;
+                if (_queue.Count > 0) return true;
             }
             if (HttpTracker.InFlight > 0) return true;
             if (PendingAsyncOperations > 0 && !(WaitingForUser?.Invoke() ?? false)) return true;
@@ -111,7 +91,7 @@ namespace Android.Host
         }
 
         /// <summary>
-        /// Runs the queue until the app is idle: nothing posted, no timer pending, no async void
+        /// Runs the queue until the app is idle: nothing posted, no async void
         /// method still running and no HTTP request in flight, for a short settle time in a row.
         /// Returns false if the timeout passed first.
         /// </summary>

@@ -12,20 +12,10 @@ namespace Android.Views
     public interface IMenuItem : Android.Runtime.IJavaObject
     {
         int ItemId { get; }
-        Java.Lang.ICharSequence TitleFormatted { get; }
-        bool IsVisible { get; }
-        bool IsEnabled { get; }
-        IMenuItem SetVisible(bool visible);
-        IMenuItem SetEnabled(bool enabled);
-        IMenuItem SetTitle(int title);
     }
 
     public interface IMenu : Android.Runtime.IJavaObject
     {
-        IMenuItem FindItem(int id);
-        IMenuItem GetItem(int index);
-        int Size();
-        void Clear();
         IMenuItem Add(int groupId, int itemId, int order, Java.Lang.ICharSequence title);
     }
 
@@ -34,21 +24,15 @@ namespace Android.Views
         internal MenuItemImpl(int id, string title) { ItemId = id; Title = title; }
         public int ItemId { get; }
         internal string Title { get; set; }
-        public Java.Lang.ICharSequence TitleFormatted => new Java.Lang.String(Title ?? "");
         public bool IsVisible { get; private set; } = true;
         public bool IsEnabled { get; private set; } = true;
         public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
         public IMenuItem SetEnabled(bool enabled) { IsEnabled = enabled; return this; }
-        public IMenuItem SetTitle(int title) { Title = Android.Content.Res.Resources.App.GetString(title); return this; }
     }
 
     internal sealed class MenuImpl : Java.Lang.Object, IMenu
     {
         internal readonly List<MenuItemImpl> Items = new List<MenuItemImpl>();
-        public IMenuItem FindItem(int id) => Items.FirstOrDefault(i => i.ItemId == id);
-        public IMenuItem GetItem(int index) => Items[index];
-        public int Size() => Items.Count;
-        public void Clear() => Items.Clear();
         public IMenuItem Add(int groupId, int itemId, int order, Java.Lang.ICharSequence title)
         {
             var item = new MenuItemImpl(itemId, title?.ToString());
@@ -88,11 +72,9 @@ namespace Android.Views
         }
 
         public abstract string Title { get; set; }
-        public abstract string Subtitle { get; set; }
         public abstract IMenu Menu { get; }
         public abstract MenuInflater MenuInflater { get; }
         public abstract void Finish();
-        public abstract void Invalidate();
     }
 
     /// <summary>The contextual action bar of an activity.</summary>
@@ -106,11 +88,9 @@ namespace Android.Views
         internal ActionModeImpl(Android.App.Activity owner, ICallback callback) { Owner = owner; Callback = callback; }
 
         public override string Title { get; set; }
-        public override string Subtitle { get; set; }
         public override IMenu Menu => _menu;
         internal MenuImpl MenuImpl => _menu;
         public override MenuInflater MenuInflater => new MenuInflater(Owner);
-        public override void Invalidate() => Callback.OnPrepareActionMode(this, _menu);
         public override void Finish()
         {
             if (Finished) return;
@@ -126,8 +106,6 @@ namespace Android.Views
         public Context Context { get; }
 
         public static LayoutInflater FromContext(Context context) => new LayoutInflaterImpl(context);
-
-        public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
 
         public View Inflate(int resource, ViewGroup root, bool attachToRoot)
         {

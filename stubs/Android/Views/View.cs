@@ -11,15 +11,9 @@ namespace Android.Views
 {
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
 
-    public enum KeyEventActions { Down = 0, Up = 1, Multiple = 2 }
+    public enum KeyEventActions { Down = 0, Up = 1 }
 
-    public enum Keycode { Back = 4, Del = 67, Enter = 66, Search = 84, Tab = 61, Space = 62 }
-
-    [Flags]
-    public enum GravityFlags { NoGravity = 0, Top = 48, Bottom = 80, Left = 3, Right = 5, CenterVertical = 16, CenterHorizontal = 1, Center = 17, FillHorizontal = 7 }
-
-    [Flags]
-    public enum SoftInput { StateUnspecified = 0, StateUnchanged = 1, StateHidden = 2, StateAlwaysHidden = 3, StateVisible = 4, StateAlwaysVisible = 5, AdjustUnspecified = 0, AdjustResize = 16, AdjustPan = 32, AdjustNothing = 48 }
+    public enum Keycode { Enter = 66 }
 
     public class KeyEvent : Java.Lang.Object
     {
@@ -31,7 +25,6 @@ namespace Android.Views
     public class ContextThemeWrapper : ContextWrapper
     {
         public ContextThemeWrapper() : base(null) { }
-        protected ContextThemeWrapper(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 
     public class View : Java.Lang.Object
@@ -51,7 +44,6 @@ namespace Android.Views
 
         public Context Context { get; }
         internal ViewGroup ParentGroup { get; set; }
-        public IViewParent Parent => ParentGroup;
 
         public virtual int Id { get; set; } = -1;
         public virtual ViewStates Visibility
@@ -64,7 +56,6 @@ namespace Android.Views
         public Java.Lang.Object Tag { get; set; }
         public bool Focusable { get; set; }
         public bool Clickable { get; set; }
-        public bool Selected { get; set; }
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
         public Android.Graphics.Drawables.Drawable Background { get; set; }
 
@@ -83,8 +74,6 @@ namespace Android.Views
             return true;
         }
 
-        internal bool HasClickHandlers => Click != null;
-
         /// <summary>Dispatches a key to the KeyPress handlers; returns whether one handled it.</summary>
         internal bool DispatchKey(KeyEvent e)
         {
@@ -97,7 +86,6 @@ namespace Android.Views
 
         public ViewPropertyAnimator Animate() => _animator ??= new ViewPropertyAnimator(this);
 
-        public void Invalidate() { }
         public void RequestLayout() => ActivityManager.RequestLayout();
 
         public View FindViewById(int id) => FindViewTraversal(id);
@@ -113,9 +101,6 @@ namespace Android.Views
 
         /// <summary>Children in layout order, for finding and drawing.</summary>
         internal virtual IEnumerable<View> Children => Enumerable.Empty<View>();
-
-        /// <summary>True if this view and all its parents are visible and not fully transparent.</summary>
-        internal bool IsShown => Visibility == ViewStates.Visible && Alpha > 0 && (ParentGroup == null || ParentGroup.IsShown);
 
         /// <summary>One layout pass: returns true if it changed anything or posted work.</summary>
         internal virtual bool OnLayoutPass() => false;
@@ -143,9 +128,6 @@ namespace Android.Views
     {
         public class LayoutParams : Java.Lang.Object
         {
-            public const int MatchParent = -1;
-            public const int FillParent = -1;
-            public const int WrapContent = -2;
             public LayoutParams(int width, int height) { Width = width; Height = height; }
             public int Width { get; set; }
             public int Height { get; set; }
@@ -160,9 +142,6 @@ namespace Android.Views
 
         protected ViewGroup(Context context) : base(context) { }
 
-        public int ChildCount => _children.Count;
-        public View GetChildAt(int index) => index >= 0 && index < _children.Count ? _children[index] : null;
-
         public virtual void AddView(View child) => AddView(child, -1);
         public virtual void AddView(View child, int index)
         {
@@ -172,7 +151,6 @@ namespace Android.Views
             if (index < 0 || index > _children.Count) _children.Add(child); else _children.Insert(index, child);
             RequestLayout();
         }
-        public void AddView(View child, LayoutParams @params) { child.LayoutParameters = @params; AddView(child); }
 
         public virtual void RemoveView(View view)
         {
@@ -240,7 +218,6 @@ namespace Android.Views
 
         public ViewPropertyAnimator Alpha(float value) { _view.Alpha = value; Schedule(); return this; }
         public ViewPropertyAnimator SetDuration(long duration) => this;
-        public ViewPropertyAnimator SetStartDelay(long delay) => this;
         public ViewPropertyAnimator SetListener(Android.Animation.Animator.IAnimatorListener listener) { _listener = listener; return this; }
 
         void Schedule()
@@ -265,9 +242,7 @@ namespace Android.Animation
     {
         public interface IAnimatorListener : Android.Runtime.IJavaObject
         {
-            void OnAnimationCancel(Animator animation);
             void OnAnimationEnd(Animator animation);
-            void OnAnimationRepeat(Animator animation);
             void OnAnimationStart(Animator animation);
         }
     }
@@ -276,9 +251,7 @@ namespace Android.Animation
 
     public abstract class AnimatorListenerAdapter : Java.Lang.Object, Animator.IAnimatorListener
     {
-        public virtual void OnAnimationCancel(Animator animation) { }
         public virtual void OnAnimationEnd(Animator animation) { }
-        public virtual void OnAnimationRepeat(Animator animation) { }
         public virtual void OnAnimationStart(Animator animation) { }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Mono.Android's Android.Widget bindings of simple views: TextView, EditText, Button,
-// CompoundButton, Switch, CheckBox, ImageView, ImageButton, ProgressBar, layouts, Toast.
+// CompoundButton, Switch, ImageView, ImageButton, ProgressBar, layouts, Toast.
 using System;
 using System.Xml.Linq;
 using Android.Content;
@@ -22,7 +22,6 @@ namespace Android.Widget
             get => _text;
             set => _text = value ?? "";
         }
-        public Java.Lang.ICharSequence TextFormatted { get => new Java.Lang.String(Text); set => Text = value?.ToString(); }
         public string Hint { get; set; }
         internal Color? TextColor { get; private set; }
 
@@ -61,8 +60,7 @@ namespace Android.Widget
     {
         public class CheckedChangeEventArgs : EventArgs
         {
-            public CheckedChangeEventArgs(bool isChecked) { IsChecked = isChecked; }
-            public bool IsChecked { get; }
+            public CheckedChangeEventArgs(bool isChecked) { }
         }
 
         bool _checked;
@@ -103,21 +101,6 @@ namespace Android.Widget
     public class Switch : CompoundButton
     {
         public Switch(Context context) : base(context) { }
-        public string TextOn { get; set; }
-        public string TextOff { get; set; }
-
-        internal override void ApplyAttributes(XElement e, ResourceTable res, Java.Util.Locale locale)
-        {
-            base.ApplyAttributes(e, res, locale);
-            var A = ResourceTable.AndroidNs;
-            TextOn = res.ResolveText(e.Attribute(A + "textOn")?.Value, locale);
-            TextOff = res.ResolveText(e.Attribute(A + "textOff")?.Value, locale);
-        }
-    }
-
-    public class CheckBox : CompoundButton
-    {
-        public CheckBox(Context context) : base(context) { }
     }
 
     public class ImageView : View
@@ -127,10 +110,6 @@ namespace Android.Widget
             readonly string _name;
             ScaleType(string name) { _name = name; }
             public static ScaleType Center { get; } = new ScaleType("CENTER");
-            public static ScaleType CenterCrop { get; } = new ScaleType("CENTER_CROP");
-            public static ScaleType CenterInside { get; } = new ScaleType("CENTER_INSIDE");
-            public static ScaleType FitCenter { get; } = new ScaleType("FIT_CENTER");
-            public static ScaleType FitXy { get; } = new ScaleType("FIT_XY");
             public override string ToString() => _name;
         }
 
@@ -170,16 +149,9 @@ namespace Android.Widget
         public new class LayoutParams : ViewGroup.MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height) { }
-            public LayoutParams(int width, int height, float weight) : base(width, height) { Weight = weight; }
-            public float Weight { get; set; }
         }
 
         public LinearLayout(Context context) : base(context) { }
-    }
-
-    public class RelativeLayout : ViewGroup
-    {
-        public RelativeLayout(Context context) : base(context) { }
     }
 
     public class ScrollView : FrameLayout
@@ -196,18 +168,15 @@ namespace Android.Widget
     public class Toolbar : ViewGroup
     {
         public Toolbar(Context context) : base(context) { }
-        public string Title { get; set; }
-        public string Subtitle { get; set; }
     }
 
     public enum ToastLength { Short = 0, Long = 1 }
 
     public class Toast : Java.Lang.Object
     {
-        readonly Context _context;
         TextView _message;
 
-        public Toast(Context context) { _context = context; }
+        public Toast(Context context) { }
 
         /// <summary>A toast whose View is the standard one: a message text on the toast frame.</summary>
         public static Toast MakeText(Context context, string text, ToastLength duration)
@@ -219,26 +188,14 @@ namespace Android.Widget
             t.View = frame;
             return t;
         }
-        public static Toast MakeText(Context context, int resId, ToastLength duration)
-            => MakeText(context, context.Resources.GetString(resId), duration);
-        public static Toast MakeText(Context context, Java.Lang.ICharSequence text, ToastLength duration)
-            => MakeText(context, text?.ToString(), duration);
 
         public ToastLength Duration { get; set; }
         public View View { get; set; }
-        public void SetText(string s)
-        {
-            if (_message == null) throw new InvalidOperationException("This Toast was not created with Toast.makeText()");
-            _message.Text = s;
-        }
-        public void SetText(int resId) => SetText(_context.Resources.GetString(resId));
-        public void SetGravity(GravityFlags gravity, int xOffset, int yOffset) { }
 
         public void Show()
         {
             if (View == null) throw new InvalidOperationException("setView must have been called");
             Phone.ToastShown(View);
         }
-        public void Cancel() { }
     }
 }
