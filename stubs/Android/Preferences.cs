@@ -1,5 +1,5 @@
 // Stand-in for Mono.Android's Android.Preferences bindings: PreferenceFragment (screen built from the
-// app's preferences XML), Preference, ListPreference, SwitchPreference, CheckBoxPreference,
+// app's preferences XML), Preference, ListPreference, SwitchPreference,
 // PreferenceManager. Preference values persist in the default shared preferences.
 using System;
 using System.Collections.Generic;
@@ -27,11 +27,6 @@ namespace Android.Preferences
             bool OnPreferenceClick(Preference preference);
         }
 
-        public interface IOnPreferenceChangeListener : Android.Runtime.IJavaObject
-        {
-            bool OnPreferenceChange(Preference preference, Java.Lang.Object newValue);
-        }
-
         public Preference(Context context) { Context = context; }
 
         public Context Context { get; }
@@ -40,7 +35,6 @@ namespace Android.Preferences
         public string Summary { get; set; }
         public bool Enabled { get; set; } = true;
         public IOnPreferenceClickListener OnPreferenceClickListener { get; set; }
-        public IOnPreferenceChangeListener OnPreferenceChangeListener { get; set; }
         internal string DefaultValue;
 
         protected ISharedPreferences SharedPreferences => PreferenceManager.GetDefaultSharedPreferences(Context);
@@ -54,9 +48,6 @@ namespace Android.Preferences
         }
 
         internal virtual void OnClick() { }
-
-        internal bool CallChangeListener(object newValue)
-            => OnPreferenceChangeListener?.OnPreferenceChange(this, Java.Lang.Object.Wrap(newValue)) ?? true;
 
         /// <summary>Reads the persisted value, persisting the XML default first if there is none (as Android does on attach).</summary>
         internal virtual void Attach() { }
@@ -92,11 +83,6 @@ namespace Android.Preferences
         public PreferenceScreen(Context context) : base(context) { }
     }
 
-    public class PreferenceCategory : PreferenceGroup
-    {
-        public PreferenceCategory(Context context) : base(context) { }
-    }
-
     public abstract class TwoStatePreference : Preference
     {
         bool _checked;
@@ -116,7 +102,7 @@ namespace Android.Preferences
         internal override void OnClick()
         {
             var v = !Checked;
-            if (CallChangeListener(v)) Checked = v;
+            Checked = v;
         }
 
         internal override void Attach()
@@ -132,11 +118,6 @@ namespace Android.Preferences
     public class SwitchPreference : TwoStatePreference
     {
         public SwitchPreference(Context context) : base(context) { }
-    }
-
-    public class CheckBoxPreference : TwoStatePreference
-    {
-        public CheckBoxPreference(Context context) : base(context) { }
     }
 
     public class ListPreference : Preference
@@ -156,23 +137,12 @@ namespace Android.Preferences
             }
         }
 
-        public string Entry
-        {
-            get
-            {
-                var i = Array.IndexOf(EntryValues, _value);
-                return i >= 0 && i < Entries.Length ? Entries[i] : null;
-            }
-        }
-
-        public void SetValueIndex(int index) => Value = EntryValues[index];
-
         /// <summary>The person chose entry N (from the list dialog or the device's select command).</summary>
         internal void Choose(int index)
         {
             if (index < 0 || index >= EntryValues.Length) throw new ArgumentOutOfRangeException(nameof(index), $"{Key} has {EntryValues.Length} entries");
             var v = EntryValues[index];
-            if (CallChangeListener(v)) Value = v;
+            Value = v;
         }
 
         internal override void OnClick()
@@ -223,8 +193,6 @@ namespace Android.Preferences
     public abstract class PreferenceFragment : Fragment
     {
         PreferenceScreen _screen;
-
-        public PreferenceScreen PreferenceScreen => _screen;
 
         public void AddPreferencesFromResource(int preferencesResId)
         {

@@ -14,7 +14,6 @@ namespace Android.Widget
     public interface IAdapter : Android.Runtime.IJavaObject
     {
         int Count { get; }
-        Java.Lang.Object GetItem(int position);
         long GetItemId(int position);
         View GetView(int position, View convertView, ViewGroup parent);
     }
@@ -39,23 +38,18 @@ namespace Android.Widget
         protected BaseAdapter() { }
 
         public abstract int Count { get; }
-        public abstract Java.Lang.Object GetItem(int position);
         public abstract long GetItemId(int position);
         public abstract View GetView(int position, View convertView, ViewGroup parent);
         public virtual View GetDropDownView(int position, View convertView, ViewGroup parent) => GetView(position, convertView, parent);
         public virtual bool AreAllItemsEnabled() => true;
         public virtual bool IsEnabled(int position) => true;
-        public virtual bool HasStableIds => false;
-        public virtual bool IsEmpty => Count == 0;
 
         public virtual void NotifyDataSetChanged() => Changed?.Invoke();
-        public virtual void NotifyDataSetInvalidated() => Changed?.Invoke();
     }
 
     public abstract class BaseAdapter<T> : BaseAdapter
     {
         public abstract T this[int position] { get; }
-        public override Java.Lang.Object GetItem(int position) => Java.Lang.Object.Wrap(this[position]);
     }
 
     public class ArrayAdapter : BaseAdapter
@@ -65,7 +59,6 @@ namespace Android.Widget
         int _dropDownResource;
         internal readonly List<object> Items;
 
-        public ArrayAdapter(Context context, int textViewResourceId) : this(context, textViewResourceId, (IList)new List<object>()) { }
         public ArrayAdapter(Context context, int textViewResourceId, IList objects)
         {
             _context = context;
@@ -76,13 +69,9 @@ namespace Android.Widget
         public static ArrayAdapter CreateFromResource(Context context, int textArrayResId, int textViewResId)
             => new ArrayAdapter(context, textViewResId, context.Resources.GetTextArray(textArrayResId));
 
-        public Context Context => _context;
         public override int Count => Items.Count;
-        public override Java.Lang.Object GetItem(int position) => Java.Lang.Object.Wrap(Items[position]);
         public override long GetItemId(int position) => position;
 
-        public void Add(Java.Lang.Object @object) { Items.Add(@object); NotifyDataSetChanged(); }
-        public void Clear() { Items.Clear(); NotifyDataSetChanged(); }
         public void SetDropDownViewResource(int resource) => _dropDownResource = resource;
 
         public override View GetView(int position, View convertView, ViewGroup parent) => Bind(position, convertView, parent, _resource);
@@ -98,22 +87,11 @@ namespace Android.Widget
         }
     }
 
-    public class ArrayAdapter<T> : ArrayAdapter
-    {
-        public ArrayAdapter(Context context, int textViewResourceId) : base(context, textViewResourceId) { }
-        public ArrayAdapter(Context context, int textViewResourceId, IList<T> objects) : base(context, textViewResourceId, (IList)objects.ToList()) { }
-        public ArrayAdapter(Context context, int textViewResourceId, T[] objects) : base(context, textViewResourceId, (IList)objects) { }
-
-        public new T GetItem(int position) => (T)Items[position];
-        public void Add(T @object) { Items.Add(@object); NotifyDataSetChanged(); }
-    }
-
     public abstract class AdapterView : ViewGroup
     {
         public class ItemClickEventArgs : EventArgs
         {
-            public ItemClickEventArgs(AdapterView parent, View view, int position, long id) { Parent = parent; View = view; Position = position; Id = id; }
-            public AdapterView Parent { get; }
+            public ItemClickEventArgs(View view, int position, long id) { View = view; Position = position; Id = id; }
             public View View { get; }
             public int Position { get; }
             public long Id { get; }
@@ -121,24 +99,14 @@ namespace Android.Widget
 
         public class ItemSelectedEventArgs : EventArgs
         {
-            public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id) { Parent = parent; View = view; Position = position; Id = id; }
-            public AdapterView Parent { get; }
-            public View View { get; }
+            public ItemSelectedEventArgs(int position) { Position = position; }
             public int Position { get; }
-            public long Id { get; }
-        }
-
-        public class NothingSelectedEventArgs : EventArgs
-        {
-            public NothingSelectedEventArgs(AdapterView parent) { Parent = parent; }
-            public AdapterView Parent { get; }
         }
 
         protected AdapterView(Context context) : base(context) { }
 
         public event EventHandler<ItemClickEventArgs> ItemClick;
         public event EventHandler<ItemSelectedEventArgs> ItemSelected;
-        public event EventHandler<NothingSelectedEventArgs> NothingSelected;
 
         internal abstract IAdapter RawAdapter { get; }
         internal int SelectedPosition = -1;
@@ -146,9 +114,6 @@ namespace Android.Widget
 
         public int Count => RawAdapter?.Count ?? 0;
         public int SelectedItemPosition => SelectedPosition;
-        public Java.Lang.Object SelectedItem => SelectedPosition >= 0 && SelectedPosition < Count ? RawAdapter.GetItem(SelectedPosition) : null;
-        public long SelectedItemId => SelectedPosition >= 0 && SelectedPosition < Count ? RawAdapter.GetItemId(SelectedPosition) : long.MinValue;
-        public Java.Lang.Object GetItemAtPosition(int position) => RawAdapter?.GetItem(position);
 
         public override void AddView(View child, int index) => throw new NotSupportedException("addView(View, int) is not supported in AdapterView");
 
@@ -157,7 +122,7 @@ namespace Android.Widget
 
         public virtual bool PerformItemClick(View view, int position, long id)
         {
-            var args = new ItemClickEventArgs(this, view, position, id);
+            var args = new ItemClickEventArgs(view, position, id);
             var h = ItemClick;
             if (h != null) { h(this, args); return true; }
             if (DefaultItemClick != null) { DefaultItemClick(args); return true; }
@@ -166,8 +131,7 @@ namespace Android.Widget
 
         internal void FireSelected(int position)
         {
-            if (position < 0) NothingSelected?.Invoke(this, new NothingSelectedEventArgs(this));
-            else ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, RowAt(position), position, RawAdapter.GetItemId(position)));
+            if (position >= 0) ItemSelected?.Invoke(this, new ItemSelectedEventArgs(position));
         }
 
         internal View RowAt(int position) => Children.ElementAtOrDefault(position);
@@ -258,7 +222,6 @@ namespace Android.Widget
         }
 
         public ChoiceMode ChoiceMode { get; set; }
-        public int CheckedItemCount => CheckedPositions.Count;
         public bool IsItemChecked(int position) => CheckedPositions.Contains(position);
         public void ClearChoices() => CheckedPositions.Clear();
 
@@ -347,8 +310,6 @@ namespace Android.Widget
             RowsDirty = true;
             RequestLayout();
         }
-
-        public void SetSelection(int position, bool animate) => SetSelection(position);
 
         internal override bool OnLayoutPass()
         {
