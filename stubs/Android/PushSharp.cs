@@ -123,9 +123,7 @@ namespace PushSharp.Client
 
     public abstract class PushHandlerServiceBase : Service
     {
-        protected PushHandlerServiceBase(params string[] senderIds) { SenderIds = senderIds; }
-
-        internal string[] SenderIds { get; }
+        protected PushHandlerServiceBase(params string[] senderIds) { }
 
         protected abstract void OnMessage(Context context, Intent intent);
         protected abstract void OnError(Context context, string errorId);

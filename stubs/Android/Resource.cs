@@ -10,10 +10,7 @@ namespace Android
             public const int Home = 0x0102002c;
             public const int Content = 0x01020002;
             public const int List = 0x0102000a;
-            public const int Empty = 0x01020004;
             public const int Text1 = 0x01020014;
-            public const int Text2 = 0x01020015;
-            public const int Title = 0x01020016;
             public const int Message = 0x0102000b;
         }
 
@@ -30,8 +27,6 @@ namespace Android
         {
             public const int Ok = 0x0104000a;
             public const int Cancel = 0x01040000;
-            public const int Yes = 0x01040013;
-            public const int No = 0x01040009;
         }
 
         public sealed class Drawable
@@ -66,11 +61,6 @@ namespace Android
         public sealed class Permission
         {
             public const string Camera = "android.permission.CAMERA";
-            public const string Internet = "android.permission.INTERNET";
-            public const string AccessNetworkState = "android.permission.ACCESS_NETWORK_STATE";
-            public const string WakeLock = "android.permission.WAKE_LOCK";
-            public const string Vibrate = "android.permission.VIBRATE";
-            public const string GetAccounts = "android.permission.GET_ACCOUNTS";
         }
     }
 }

@@ -10,8 +10,6 @@ namespace ZXing.Mobile
     public class MobileBarcodeScanningOptions
     {
         public List<BarcodeFormat> PossibleFormats { get; set; }
-        public bool? TryHarder { get; set; }
-        public bool? PureBarcode { get; set; }
 
         public static MobileBarcodeScanningOptions Default => new MobileBarcodeScanningOptions();
     }
@@ -26,8 +24,5 @@ namespace ZXing.Mobile
 
         /// <summary>Opens the scanner over the app; completes with the decoded barcode, or null when cancelled (Back).</summary>
         public Task<Result> Scan(MobileBarcodeScanningOptions options) => Phone.OpenScanner(this, options ?? MobileBarcodeScanningOptions.Default);
-        public Task<Result> Scan() => Scan(MobileBarcodeScanningOptions.Default);
-
-        public void Cancel() => Phone.CloseScanner(null);
     }
 }

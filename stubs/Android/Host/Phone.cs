@@ -119,8 +119,6 @@ namespace Android.Host
             return string.Join(" | ", parts);
         }
 
-        internal static void CancelNotification(int id) => Notifications.Remove(id);
-
         internal static string OpenNotification(int id)
         {
             if (!Notifications.TryGetValue(id, out var n)) return $"no notification {id}";
@@ -241,8 +239,6 @@ namespace Android.Host
                 Options = new ZXing.Common.DecodingOptions
                 {
                     PossibleFormats = opts.PossibleFormats,
-                    TryHarder = opts.TryHarder ?? false,
-                    PureBarcode = opts.PureBarcode ?? false,
                 },
             };
             var result = reader.Decode(new ZXing.RGBLuminanceSource(image.Pixels, image.Width, image.Height, ZXing.RGBLuminanceSource.BitmapFormat.BGRA32));

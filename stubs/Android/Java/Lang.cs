@@ -5,11 +5,10 @@ using System.Linq;
 
 namespace Android.Runtime
 {
-    public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1, TransferGlobalRef = 2 }
+    public enum JniHandleOwnership { DoNotTransfer = 0 }
 
     public interface IJavaObject : IDisposable
     {
-        IntPtr Handle { get; }
     }
 
     /// <summary>Names the app's Resource class (the Resource.designer.cs of a Xamarin app).</summary>
@@ -32,13 +31,7 @@ namespace Java.Lang
 {
     public class Object : Android.Runtime.IJavaObject
     {
-        static long s_next;
-        readonly IntPtr _handle = new IntPtr(System.Threading.Interlocked.Increment(ref s_next));
-
         public Object() { }
-        public Object(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) { }
-
-        public IntPtr Handle => _handle;
 
         public void Dispose() { Dispose(true); GC.SuppressFinalize(this); }
         protected virtual void Dispose(bool disposing) { }
@@ -50,14 +43,6 @@ namespace Java.Lang
             Object o => o,
             string s => new String(s),
             _ => new Boxed(value),
-        };
-
-        internal static object Unwrap(Object value) => value switch
-        {
-            null => null,
-            String s => s.ToString(),
-            Boxed b => b.Value,
-            _ => value,
         };
     }
 
@@ -74,16 +59,12 @@ namespace Java.Lang
 
     public interface ICharSequence : Android.Runtime.IJavaObject
     {
-        int Length();
-        char CharAt(int index);
     }
 
     public sealed class String : Object, ICharSequence
     {
         readonly string _value;
         public String(string value) { _value = value ?? ""; }
-        public int Length() => _value.Length;
-        public char CharAt(int index) => _value[index];
         public override string ToString() => _value;
         public override bool Equals(object obj) => obj is String s && s._value == _value;
         public override int GetHashCode() => _value.GetHashCode();
@@ -94,7 +75,6 @@ namespace Java.Lang
         Class(Type type) { Type = type; }
         internal Type Type { get; }
         public static Class FromType(Type type) => new Class(type);
-        public string Name => Type.FullName;
     }
 
     public sealed class Runtime : Object
