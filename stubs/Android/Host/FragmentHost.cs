@@ -40,7 +40,6 @@ namespace Android.Host
         internal string Tag;
         internal int Page = -1;
         internal Bundle Saved;
-        internal bool Removing;
     }
 
     internal sealed class FragmentHost
@@ -56,10 +55,8 @@ namespace Android.Host
         internal FragmentHost(Activity activity) { _activity = activity; }
 
         internal IEnumerable<IHostedFragment> All => _fragments;
-        internal Activity Activity => _activity;
 
         internal IHostedFragment FindByTag(string tag) => _fragments.FirstOrDefault(f => f.Rec.Tag == tag);
-        internal IHostedFragment FindById(int id) => _fragments.LastOrDefault(f => f.Rec.ContainerId == id);
 
         internal void Restore(Bundle saved) => _restored = saved;
 
@@ -88,7 +85,6 @@ namespace Android.Host
             r.Tag = tag ?? $"{containerId}:{f.GetType().FullName}";
             r.Page = page;
             r.Saved = _restored?.GetBundle(r.Tag);
-            r.Removing = false;
             _fragments.Add(f);
             MoveTo(f, _hostState);
         }
@@ -96,7 +92,6 @@ namespace Android.Host
         internal void Remove(IHostedFragment f)
         {
             if (!_fragments.Contains(f)) return;
-            f.Rec.Removing = true;
             MoveTo(f, Initializing);
             _fragments.Remove(f);
         }

@@ -19,7 +19,6 @@ namespace Android.Host
         sealed class Pkg
         {
             internal Assembly Assembly;
-            internal string Prefix;
             internal readonly Dictionary<int, (string kind, string name)> ById = new Dictionary<int, (string, string)>();
             internal readonly Dictionary<(string kind, string name), int> ByName = new Dictionary<(string, string), int>();
             // kind -> name -> manifest resource name (layout, menu, xml, drawable, raw, mipmap)
@@ -63,7 +62,7 @@ namespace Android.Host
 
         static Pkg Load(Assembly asm, string prefix, Type resourceClass)
         {
-            var p = new Pkg { Assembly = asm, Prefix = prefix };
+            var p = new Pkg { Assembly = asm };
             if (resourceClass != null)
             {
                 foreach (var nested in resourceClass.GetNestedTypes())
@@ -242,9 +241,6 @@ namespace Android.Host
         internal string[] GetStringArray(int id, Java.Util.Locale locale)
             => FindValue(id, "array", locale).Elements("item").Select(i => Text(i, locale)).ToArray();
 
-        internal int[] GetIntArray(int id, Java.Util.Locale locale)
-            => FindValue(id, "array", locale).Elements("item").Select(i => int.Parse(Text(i, locale))).ToArray();
-
         internal global::Android.Graphics.Color GetColor(int id, Java.Util.Locale locale)
         {
             var r = Lookup(id) ?? throw new global::Android.Content.Res.Resources.NotFoundException($"Color resource ID #0x{id:x}");
@@ -257,12 +253,6 @@ namespace Android.Host
             var r = ParseRef(raw);
             if (r != null) return ColorOf(r.Value.kind, r.Value.name, r.Value.framework, locale);
             return global::Android.Graphics.Color.ParseColor(raw);
-        }
-
-        internal string GetRawValue(int id, Java.Util.Locale locale)
-        {
-            var r = Lookup(id) ?? throw new global::Android.Content.Res.Resources.NotFoundException($"Resource ID #0x{id:x}");
-            return FindValue(r.kind, r.name, r.framework, locale).Value.Trim();
         }
 
         /// <summary>The text of a string or array item, with Android's escapes and @string/ references resolved.</summary>

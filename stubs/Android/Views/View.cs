@@ -128,9 +128,7 @@ namespace Android.Views
     {
         public class LayoutParams : Java.Lang.Object
         {
-            public LayoutParams(int width, int height) { Width = width; Height = height; }
-            public int Width { get; set; }
-            public int Height { get; set; }
+            public LayoutParams(int width, int height) { }
         }
 
         public class MarginLayoutParams : LayoutParams

@@ -11,7 +11,7 @@ namespace Android.Widget
 {
     public class TextView : View
     {
-        public enum BufferType { Normal = 0, Spannable = 1, Editable = 2 }
+        public enum BufferType { Normal = 0 }
 
         string _text = "";
 
@@ -181,7 +181,7 @@ namespace Android.Widget
         /// <summary>A toast whose View is the standard one: a message text on the toast frame.</summary>
         public static Toast MakeText(Context context, string text, ToastLength duration)
         {
-            var t = new Toast(context) { Duration = duration };
+            var t = new Toast(context);
             var frame = new LinearLayout(context);
             t._message = new TextView(context) { Id = Android.Resource.Id.Message, Text = text };
             frame.AddView(t._message);
@@ -189,7 +189,6 @@ namespace Android.Widget
             return t;
         }
 
-        public ToastLength Duration { get; set; }
         public View View { get; set; }
 
         public void Show()
