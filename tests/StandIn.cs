@@ -11,7 +11,6 @@ public sealed class StandIn : IDisposable
 {
     public static readonly string Root = FindRoot();
     readonly Process _process;
-    readonly List<string> _log = new();
 
     public string Url { get; }
 
@@ -26,7 +25,7 @@ public sealed class StandIn : IDisposable
             WorkingDirectory = Path.GetDirectoryName(dll),
         };
         _process = Process.Start(start);
-        _process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (_log) _log.Add(e.Data); };
+        _process.OutputDataReceived += (s, e) => { };
         _process.ErrorDataReceived += (s, e) => { };
         _process.BeginOutputReadLine();
         _process.BeginErrorReadLine();
@@ -44,12 +43,6 @@ public sealed class StandIn : IDisposable
             }
         }
         throw new TimeoutException("the service stand-in did not start");
-    }
-
-    /// <summary>What the stand-in wrote to its standard output so far.</summary>
-    public string Log
-    {
-        get { lock (_log) return string.Join("\n", _log); }
     }
 
     public static int FreePort()
