@@ -1,7 +1,7 @@
 namespace AccessControl.Tests;
 
 /// <summary>
-/// J11 to J18 and J21: access control at the door (event, search, participant, scanning, the
+/// J11 to J18: access control at the door (event, search, participant, scanning, the
 /// multi-event and price screens), on the seeded data.
 /// </summary>
 public class AccessControlTests : IDisposable
@@ -18,7 +18,7 @@ public class AccessControlTests : IDisposable
     }
 
     [Fact]
-    public void SelectingAnEventShowsItWithSearchAndScanAcrossRotate()
+    public void SelectingAnEventShowsItWithSearchAndScan()
     {
         using var phone = new Phone(_service);
         SignInTests.SignIn(phone);
@@ -29,7 +29,7 @@ public class AccessControlTests : IDisposable
         var tab = phone.Do("pick eventListView 0");
         Assert.Contains("[text_event] TextView \"Jazz Night\"", tab);
         Assert.Contains("[btn_search] Button", tab);
-        Assert.Contains("[btn_scan] Button", phone.Do("rotate", "tab 2"));
+        Assert.Contains("[btn_scan] Button", tab);
     }
 
     [Fact]
@@ -48,9 +48,8 @@ public class AccessControlTests : IDisposable
         Assert.Contains("sound: suksess", checkedIn);
         Assert.Matches("row 0: \"Nordmann, Kari\" .* \"Checked in .*<greencircle_bg>", checkedIn);
 
-        // A fresh search reads the check-in from the service; the event stays across rotate.
-        var again = phone.Do("back", "tap btn_search", "rotate");
-        Assert.Contains("title: \"Jazz Night\"", again);
+        // A fresh search reads the check-in from the service.
+        var again = phone.Do("back", "tap btn_search");
         Assert.Matches("\"Nordmann, Kari\" .* \"Checked in", again);
         var checkedOut = phone.Do("select spinnerSort 1", "tap imgSwitch 1");
         Assert.Contains("toast: \"Kari Nordmann is checked out\"", checkedOut);

@@ -30,6 +30,7 @@ public class DeviceCallsTests
         }
         await context.Done.Task.WaitAsync(TimeSpan.FromSeconds(30));
 
+        Assert.Contains($"devicelanguage?deviceID=gcm-language&did={device.DeviceID}&language=1&", _fixture.Relay.LastRequest);
         Assert.Contains("<Success>true</Success>", _fixture.Relay.LastReply);
     }
 
@@ -39,6 +40,7 @@ public class DeviceCallsTests
         await ParticipantService.Instance.RegisterDeviceID("", "gcm-data", DevicePlatform.Android, true);
 
         Assert.True((await ParticipantService.Instance.UpdateDeviceData("gcm-data", 0, 1, true)).IsSuccess);
+        Assert.Contains("devicedata?deviceid=gcm-data&platform=0&CoreLanguage=1&enablepush=True&", _fixture.Relay.LastRequest);
         Assert.False((await ParticipantService.Instance.UpdateDeviceData("gcm-unknown", 0, 1, true)).IsSuccess);
     }
 
@@ -46,13 +48,12 @@ public class DeviceCallsTests
     public async Task RemoveFavoriteEventRemovesIt()
     {
         await ServiceFixture.SignIn();
-        var added = await ParticipantService.Instance.AddFavoriteEvent(102);
-        Assert.True(added.IsSuccess);
+        var favorite = (await ParticipantService.Instance.GetFavoriteEvents("")).Events.Single(f => f.EventID == 102).FavoriteID;
 
-        Assert.True((await ParticipantService.Instance.RemoveFavoriteEvent(added.FavoriteID)).IsSuccess);
+        Assert.True((await ParticipantService.Instance.RemoveFavoriteEvent(favorite)).IsSuccess);
 
         var favorites = await ParticipantService.Instance.GetFavoriteEvents("");
-        Assert.DoesNotContain(favorites.Events, f => f.FavoriteID == added.FavoriteID);
+        Assert.DoesNotContain(favorites.Events, f => f.FavoriteID == favorite);
     }
 
     /// <summary>Counts the async void methods started on it, as a UI thread does.</summary>

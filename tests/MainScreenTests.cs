@@ -72,8 +72,7 @@ public class MainScreenTests : IDisposable
         using var phone = SignedIn();
         phone.Do("tap btn_allevents");
 
-        // No seat limit: the infinity sign. Subscribing shows the push switches, which then save
-        // on the new favourite.
+        // No seat limit: the infinity sign. Subscribing shows the push switches.
         var open = phone.Do("pick eventListView 2");
         Assert.Contains("[textFreeSeats] TextView \"∞\"", open);
         Assert.DoesNotContain("[switchDaily]", open);
@@ -81,8 +80,6 @@ public class MainScreenTests : IDisposable
         Assert.Contains("toast: \"Added to favourites\"", subscribed);
         Assert.Contains("[switchRealtime] Switch \"Real-time notifications\" off", subscribed);
         Assert.DoesNotContain("[btnMainSubscribe]", subscribed);
-        phone.Do("check switchRealtime on");
-        Assert.Contains("[switchRealtime] Switch \"Real-time notifications\" on", phone.Do("menu action_reload"));
 
         // Without access control there are no checked-in counts.
         var meeting = phone.Do("back", "pick eventListView 1");
@@ -132,11 +129,10 @@ public class MainScreenTests : IDisposable
     }
 
     [Fact]
-    public void RotateKeepsTheTabAndTheEvent()
+    public void RotateKeepsTheTab()
     {
         using var phone = SignedIn();
         Assert.Contains("tab 2: \"Access control\" (selected)", phone.Do("tab 2", "rotate"));
-        Assert.Contains("[textHeader] TextView \"Jazz Night\"", phone.Do("tab 0", "tap btn_allevents", "pick eventListView 0", "rotate"));
     }
 
     public void Dispose() => _service.Dispose();

@@ -20,6 +20,7 @@ public sealed class Relay : IDisposable
 
     /// <summary>The body of the last answer.</summary>
     public string LastReply { get; private set; }
+    public string LastRequest { get; private set; }
 
     public Relay(string target)
     {
@@ -43,6 +44,7 @@ public sealed class Relay : IDisposable
             {
                 return;
             }
+            LastRequest = context.Request.RawUrl;
             var body = Reply;
             if (body == null)
             {

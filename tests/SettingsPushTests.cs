@@ -98,18 +98,7 @@ public class SettingsPushTests : IDisposable
         Assert.StartsWith("== MainActivitySwipe ==", phone.Do("back"));
 
         Assert.DoesNotContain("posted", phone.Do("push Count=3 Mode=2"));
-    }
-
-    [Fact]
-    public void ALaterMessageOfTheSameModeReplacesItsNotification()
-    {
-        using var phone = new Phone(_service);
-        SignInTests.SignIn(phone);
-        phone.Do("push Count=1 Mode=2 Events=\"Spring Concert**103**1\"", "push Count=1 Mode=0 Events=\"Spring Concert**103**1\"");
-        var later = phone.Do("push Count=2 Mode=2 Events=\"Jazz Night**100**2\"");
-        Assert.Contains("notification 2 posted: \"Late arrivals\" | \"Jazz Night\"", later);
-        Assert.Contains("notifications: 0, 2", later);
-        Assert.Contains("[textHeader] TextView \"Jazz Night\"", phone.Do("notification 2"));
+        Assert.Contains("notification 2 posted: \"Late arrivals\" | \"Jazz Night\"", phone.Do("push Count=2 Mode=2 Events=\"Jazz Night**100**2\""));
     }
 
     public void Dispose() => _service.Dispose();

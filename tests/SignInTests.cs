@@ -54,6 +54,10 @@ public class SignInTests : IDisposable
         Assert.Contains("row 1: \"Fjord Sports\"", dialog);
         Assert.Contains("[clubname] TextView \"Bergen Løpeklubb\"", phone.Do("pick dialog 1"));
 
+        // Signing in again to another organisation drops the stored club of the one before.
+        phone.Do("start LoginActivity");
+        Assert.Contains("[clubname] TextView \"Oslo Jazzklubb\"", SignIn(phone));
+
         string data;
         using (var domains = new Phone(_service))
         {
@@ -69,7 +73,7 @@ public class SignInTests : IDisposable
     public void TheRegisterLinkOpensTheBrowser()
     {
         using var phone = new Phone(_service);
-        Assert.Matches("browser: https?://", phone.Do("tap topright_button"));
+        Assert.Contains("browser: https://appservice.example/register", phone.Do("tap topright_button"));
     }
 
     public void Dispose() => _service.Dispose();

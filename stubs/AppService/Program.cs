@@ -143,7 +143,7 @@ app.MapGet("/appservice/{name}", (string name, HttpRequest req) =>
             {
                 var dev = Dev(I("did"), Q("oldid"));
                 if (dev == null) s.Devices.Add(dev = new Device { Id = s.Devices.Select(d => d.Id).DefaultIfEmpty().Max() + 1 });
-                (dev.PushId, dev.Platform, dev.Version, dev.Push) = (Q("newid"), I("platform"), I("version"), true);
+                dev.PushId = Q("newid");
                 reply = El("NotificationResponse", ("DeviceID", dev.Id));
                 break;
             }
@@ -151,11 +151,7 @@ app.MapGet("/appservice/{name}", (string name, HttpRequest req) =>
             case "devicelanguage":
             case "devicedata":
             {
-                var dev = Dev(I("did"), Q("deviceID"));
-                if (dev != null && name == "unregisterpushdevice") dev.Push = false;
-                if (dev != null && name == "devicelanguage") dev.Language = I("language");
-                if (dev != null && name == "devicedata") (dev.Platform, dev.Language, dev.Push) = (I("platform"), I("CoreLanguage"), Q("enablepush").Equals("true", StringComparison.OrdinalIgnoreCase));
-                reply = Success(dev != null);
+                reply = Success(Dev(I("did"), Q("deviceID")) != null);
                 break;
             }
             case "eventpush":

@@ -35,7 +35,7 @@ class Line
 
 class Favorite { public int Id, User, Event; public bool Daily, Realtime; }
 
-class Device { public int Id, Platform, Version, Language; public string PushId; public bool Push = true; }
+class Device { public int Id; public string PushId; }
 
 class State
 {

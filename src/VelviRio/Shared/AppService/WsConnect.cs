@@ -20,7 +20,7 @@ namespace AppService
         /// How long a request may take; a long request (the searches over a whole event) gets four
         /// times as long.
         /// </summary>
-        public static TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(30);
+        static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
 
         private readonly string _rootName;
         private readonly bool _longRequest;
