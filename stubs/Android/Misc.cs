@@ -2,10 +2,7 @@
 // and Android.Provider bindings: namespaces the app's usings name.
 namespace Android.Views.InputMethods
 {
-    public class InputMethodManager : Java.Lang.Object
-    {
-        internal InputMethodManager() { }
-    }
+    public class InputMethodManager : Java.Lang.Object { }
 }
 
 namespace Android.Text.Method

@@ -17,7 +17,6 @@ namespace PushSharp.Client
         public const string INTENT_FROM_GCM_MESSAGE = "com.google.android.c2dm.intent.RECEIVE";
         public const string EXTRA_REGISTRATION_ID = "registration_id";
         public const string EXTRA_UNREGISTERED = "unregistered";
-        public const string EXTRA_ERROR = "error";
         public const string PERMISSION_GCM_INTENTS = "com.google.android.c2dm.permission.SEND";
     }
 
@@ -95,7 +94,6 @@ namespace PushSharp.Client
             if (intent.Action == GCMConstants.INTENT_FROM_GCM_REGISTRATION_CALLBACK)
             {
                 var id = intent.GetStringExtra(GCMConstants.EXTRA_REGISTRATION_ID);
-                var error = intent.GetStringExtra(GCMConstants.EXTRA_ERROR);
                 if (id != null)
                 {
                     Prefs.Edit().PutString(RegIdKey, id).Commit();
@@ -107,7 +105,6 @@ namespace PushSharp.Client
                     Prefs.Edit().Remove(RegIdKey).Commit();
                     service.UnRegistered(context, old);
                 }
-                else if (error != null) service.Error(context, error);
             }
             else if (intent.Action == GCMConstants.INTENT_FROM_GCM_MESSAGE)
             {
@@ -133,7 +130,6 @@ namespace PushSharp.Client
 
         internal void Registered(Context c, string id) => OnRegistered(c, id);
         internal void UnRegistered(Context c, string id) => OnUnRegistered(c, id);
-        internal void Error(Context c, string id) => OnError(c, id);
         internal void Message(Context c, Intent i) => OnMessage(c, i);
     }
 

@@ -16,10 +16,8 @@ namespace Android
 
         public sealed class Layout
         {
-            public const int SimpleListItem1 = 0x01090003;
             public const int SimpleSpinnerItem = 0x01090008;
             public const int SimpleSpinnerDropDownItem = 0x01090009;
-            public const int SelectDialogItem = 0x01090011;
             public const int SelectDialogSingleChoice = 0x01090012;
         }
 
@@ -36,7 +34,6 @@ namespace Android
 
         static readonly Dictionary<string, string> s_xmlNames = new Dictionary<string, string>
         {
-            ["SimpleListItem1"] = "simple_list_item_1",
             ["ButtonDefault"] = "btn_default",
             ["SelectDialogSingleChoice"] = "select_dialog_singlechoice",
         };

@@ -242,14 +242,13 @@ static class Program
                 if (a == null) return "no activity";
                 if (a.ActionModeImpl is ActionModeImpl mode)
                 {
-                    var mi = mode.MenuImpl.Items.FirstOrDefault(i => i.IsVisible && Name(i.ItemId) == Arg(1));
+                    var mi = mode.MenuImpl.Items.FirstOrDefault(i => Name(i.ItemId) == Arg(1));
                     if (mi == null) return $"the action mode has no item {Arg(1)}";
                     mode.Callback.OnActionItemClicked(mode, mi);
                     return null;
                 }
-                var item = a.OptionsMenu?.Items.FirstOrDefault(i => i.IsVisible && Name(i.ItemId) == Arg(1));
+                var item = a.OptionsMenu?.Items.FirstOrDefault(i => Name(i.ItemId) == Arg(1));
                 if (item == null) return $"the options menu has no item {Arg(1)}";
-                if (!item.IsEnabled) return $"menu item {Arg(1)} is disabled";
                 a.MenuItemSelected(item);
                 return null;
             }
@@ -440,8 +439,8 @@ static class Program
             var title = titleBar != null ? titleBar.Title : a.Title;
             W($"title: {Q(title)}{(bar?.HomeAsUp == true ? " [up]" : "")}");
             if (!string.IsNullOrEmpty(titleBar?.Subtitle)) W($"subtitle: {Q(titleBar.Subtitle)}");
-            if (a.OptionsMenu != null && a.OptionsMenu.Items.Any(i => i.IsVisible))
-                W("menu: " + string.Join(" | ", a.OptionsMenu.Items.Where(i => i.IsVisible).Select(i => $"[{Name(i.ItemId)}] {Q(i.Title)}")));
+            if (a.OptionsMenu != null && a.OptionsMenu.Items.Any())
+                W("menu: " + string.Join(" | ", a.OptionsMenu.Items.Select(i => $"[{Name(i.ItemId)}] {Q(i.Title)}")));
             foreach (var tabs in Shown(a.Decor, false).OfType<TabLayout>())
                 foreach (var t in tabs.Tabs)
                     W($"tab {t.Position}: {Q(t.Text)}{(t.Position == tabs.SelectedTabPosition ? " (selected)" : "")}");
@@ -454,8 +453,8 @@ static class Program
             if (a.ActionModeImpl is ActionModeImpl mode)
             {
                 W($"-- action mode: {Q(mode.Title)} --");
-                if (mode.MenuImpl.Items.Any(i => i.IsVisible))
-                    W("menu: " + string.Join(" | ", mode.MenuImpl.Items.Where(i => i.IsVisible).Select(i => $"[{Name(i.ItemId)}] {Q(i.Title)}")));
+                if (mode.MenuImpl.Items.Any())
+                    W("menu: " + string.Join(" | ", mode.MenuImpl.Items.Select(i => $"[{Name(i.ItemId)}] {Q(i.Title)}")));
             }
         }
         if (Phone.Prompt is PermissionPrompt p)

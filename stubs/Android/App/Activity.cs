@@ -50,7 +50,6 @@ namespace Android.App
         internal Result ResultCode = Result.Canceled;
         internal Intent ResultData;
         internal readonly FragmentHost Fragments;
-        internal readonly Dictionary<int, IHostedFragment> FragmentRequests = new Dictionary<int, IHostedFragment>();
         Intent _intent;
         string _title;
 
@@ -67,10 +66,7 @@ namespace Android.App
         // ---------------------------------------------------------------- lifecycle callbacks
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
-        protected virtual void OnRestart() { }
         protected virtual void OnResume() { }
-        protected virtual void OnPostCreate(Bundle savedInstanceState) { }
-        protected virtual void OnPostResume() { }
         protected virtual void OnPause() { }
         protected virtual void OnStop() { }
         protected virtual void OnDestroy() { }
@@ -85,11 +81,9 @@ namespace Android.App
         }
 
         public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
-        public virtual bool OnPrepareOptionsMenu(IMenu menu) => true;
         public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
         public virtual void OnBackPressed() => Finish();
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
-        public virtual void OnConfigurationChanged(Android.Content.Res.Configuration newConfig) { }
 
         // ---------------------------------------------------------------- API
         public virtual Intent Intent { get => _intent; set => _intent = value; }
@@ -180,16 +174,13 @@ namespace Android.App
             Fragments.SetHostState(FragmentHost.Started);
         }
 
-        internal void PerformRestart() { OnRestart(); }
         internal void PerformRestoreInstanceState(Bundle saved) => OnRestoreInstanceState(saved);
-        internal virtual void PerformPostCreate(Bundle saved) => OnPostCreate(saved);
 
         internal void PerformResume()
         {
             OnResume();
             State = ActivityState.Resumed;
             Fragments.SetHostState(FragmentHost.Resumed);
-            OnPostResume();
             ActivityManager.RequestLayout();
         }
 
@@ -219,16 +210,7 @@ namespace Android.App
         internal void PerformNewIntent(Intent intent) => OnNewIntent(intent);
         internal void PerformSaveInstanceState(Bundle outState) => OnSaveInstanceState(outState);
 
-        internal void PerformActivityResult(int requestCode, Result resultCode, Intent data)
-        {
-            if (FragmentRequests.TryGetValue(requestCode, out var f))
-            {
-                FragmentRequests.Remove(requestCode);
-                f.DoActivityResult(requestCode & 0xffff, (int)resultCode, data);
-                return;
-            }
-            OnActivityResult(requestCode, resultCode, data);
-        }
+        internal void PerformActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
 
         /// <summary>Builds the options menu when it is missing or invalidated (Android does this once the activity shows).</summary>
         internal void EnsureOptionsMenu()
@@ -236,16 +218,10 @@ namespace Android.App
             if (!OptionsMenuInvalid) return;
             OptionsMenuInvalid = false;
             var menu = new MenuImpl();
-            OptionsMenu = OnCreateOptionsMenu(menu) && OnPrepareOptionsMenu(menu) ? menu : null;
+            OptionsMenu = OnCreateOptionsMenu(menu) ? menu : null;
         }
 
-        internal bool MenuItemSelected(IMenuItem item)
-        {
-            if (OnOptionsItemSelected(item)) return true;
-            foreach (var f in Fragments.All.ToList())
-                if (f.DoOptionsItemSelected(item)) return true;
-            return false;
-        }
+        internal bool MenuItemSelected(IMenuItem item) => OnOptionsItemSelected(item);
     }
 
     public class ListActivity : Activity
@@ -259,13 +235,10 @@ namespace Android.App
             set => ListView.Adapter = value;
         }
 
-        protected virtual void OnListItemClick(ListView l, View v, int position, long id) { }
-
         internal override void OnContentChangedInternal()
         {
             _list = FindViewById(Android.Resource.Id.List) as ListView
                 ?? throw new InvalidOperationException("Your content must have a ListView whose id attribute is 'android.R.id.list'");
-            _list.DefaultItemClick = e => OnListItemClick(_list, e.View, e.Position, e.Id);
         }
 
         void EnsureList()

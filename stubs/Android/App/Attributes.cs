@@ -1,5 +1,5 @@
 // Stand-in for Mono.Android's Android.App manifest attributes ([Application], [Activity], [Service],
-// [IntentFilter], [MetaData], [UsesPermission], [Permission]) and the Result enum.
+// [IntentFilter], [MetaData]) and the Result enum.
 using System;
 using Android.Content.PM;
 
@@ -12,7 +12,6 @@ namespace Android.App
     {
         public bool Debuggable { get; set; }
         public string Icon { get; set; }
-        public string Label { get; set; }
         public string Logo { get; set; }
         public string Theme { get; set; }
     }
@@ -20,7 +19,6 @@ namespace Android.App
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ActivityAttribute : Attribute
     {
-        public ConfigChanges ConfigurationChanges { get; set; }
         public string Icon { get; set; }
         public string Label { get; set; }
         public LaunchMode LaunchMode { get; set; }
@@ -48,17 +46,5 @@ namespace Android.App
     {
         public MetaDataAttribute(string name) { }
         public string Resource { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
-    public sealed class UsesPermissionAttribute : Attribute
-    {
-        public string Name { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
-    public sealed class PermissionAttribute : Attribute
-    {
-        public string Name { get; set; }
     }
 }

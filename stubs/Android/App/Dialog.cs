@@ -12,7 +12,7 @@ using Android.Widget;
 
 namespace Android.App
 {
-    public class Dialog : Java.Lang.Object, IDialogInterface
+    public class Dialog : Java.Lang.Object
     {
         internal readonly Activity Owner;
         internal readonly FrameLayout Content;
@@ -88,7 +88,7 @@ namespace Android.App
     {
         internal string Title, Message;
         internal string[] Items;
-        internal int CheckedItem = -2;
+        internal int CheckedItem;
         internal EventHandler<DialogClickEventArgs> ItemsHandler;
         internal readonly Dictionary<int, (string text, EventHandler<DialogClickEventArgs> handler)> Buttons =
             new Dictionary<int, (string, EventHandler<DialogClickEventArgs>)>();
@@ -104,18 +104,11 @@ namespace Android.App
             if (Message != null) root.AddView(new TextView(ctx) { Id = Android.Resource.Id.Message, Text = Message });
             if (Items != null)
             {
-                var single = CheckedItem >= -1;
-                var list = new ListView(ctx) { Id = ResourceTable.Current.GetIdentifier("id", "items", true) };
-                if (single) list.ChoiceMode = ChoiceMode.Single;
-                list.Adapter = new ArrayAdapter(ctx,
-                    single ? Android.Resource.Layout.SelectDialogSingleChoice : Android.Resource.Layout.SelectDialogItem, Items);
+                var list = new ListView(ctx) { Id = ResourceTable.Current.GetIdentifier("id", "items", true), ChoiceMode = ChoiceMode.Single };
+                list.Adapter = new ArrayAdapter(ctx, Android.Resource.Layout.SelectDialogSingleChoice, Items);
                 if (CheckedItem >= 0) list.SetItemChecked(CheckedItem, true);
                 var handler = ItemsHandler;
-                list.ItemClick += (s, e) =>
-                {
-                    handler?.Invoke(d, new DialogClickEventArgs(e.Position));
-                    if (!single) d.Dismiss();
-                };
+                list.ItemClick += (s, e) => handler?.Invoke(d, new DialogClickEventArgs(e.Position));
                 root.AddView(list);
             }
             foreach (var which in new[] { (int)DialogButtonType.Positive, (int)DialogButtonType.Negative, (int)DialogButtonType.Neutral })

@@ -9,7 +9,7 @@ namespace Android.App
 {
     public class Notification : Java.Lang.Object
     {
-        internal string Title, Text, Info, BigTitle, Summary;
+        internal string Title, Text, Info;
         internal readonly List<string> Lines = new List<string>();
         internal int Number;
         internal bool AutoCancel;

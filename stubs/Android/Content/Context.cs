@@ -9,7 +9,6 @@ namespace Android.Content
     public abstract class Context : Java.Lang.Object
     {
         public const string NotificationService = "notification";
-        public const string InputMethodService = "input_method";
 
         protected Context() { }
         protected Context(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) { }
@@ -49,8 +48,6 @@ namespace Android.Content
     [Flags]
     public enum ActivityFlags
     {
-        NoHistory = 0x40000000,
-        SingleTop = 0x20000000,
         NewTask = 0x10000000,
         ClearTop = 0x04000000,
         ClearTask = 0x00008000,
@@ -138,11 +135,6 @@ namespace Android.Content
     public interface ISharedPreferencesOnSharedPreferenceChangeListener : Android.Runtime.IJavaObject
     {
         void OnSharedPreferenceChanged(ISharedPreferences sharedPreferences, string key);
-    }
-
-    public interface IDialogInterface : Android.Runtime.IJavaObject
-    {
-        void Dismiss();
     }
 
     public class DialogClickEventArgs : EventArgs

@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Android.Content.PM (PackageManager, Permission, LaunchMode, ConfigChanges)
+// Stand-in for Mono.Android's Android.Content.PM (PackageManager, Permission, LaunchMode)
 // and Android.Content.Res (Resources, Configuration) bindings, and Android.Util
 // (Log, DisplayMetrics).
 using System;
@@ -16,20 +16,12 @@ namespace Android.Content.PM
     public enum Permission { Granted = 0, Denied = -1 }
 
     public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
-
-    [Flags]
-    public enum ConfigChanges
-    {
-        Orientation = 128, ScreenSize = 1024,
-    }
 }
 
 namespace Android.Content.Res
 {
     public sealed class Configuration : Java.Lang.Object
     {
-        public Configuration() { }
-        public Configuration(Configuration o) { Locale = o.Locale; }
         public Java.Util.Locale Locale { get; set; }
     }
 
@@ -50,7 +42,6 @@ namespace Android.Content.Res
         static ResourceTable T => ResourceTable.Current;
         internal Java.Util.Locale Locale => _config.Locale;
 
-        public Configuration Configuration => new Configuration(_config);
         public Android.Util.DisplayMetrics DisplayMetrics => _metrics;
 
         public void UpdateConfiguration(Configuration config, Android.Util.DisplayMetrics metrics)

@@ -28,7 +28,7 @@ namespace Android.Host
             Info = type.GetCustomAttribute<ActivityAttribute>() ?? new ActivityAttribute();
         }
 
-        internal bool NoHistory => Info.NoHistory || Intent.Flags.HasFlag(ActivityFlags.NoHistory);
+        internal bool NoHistory => Info.NoHistory;
         /// <summary>Dialog-themed activities leave the one below visible (paused, not stopped).</summary>
         internal bool Translucent => Info.Theme?.Contains("Dialog") == true || Info.Theme?.Contains("Translucent") == true;
         internal string Label
@@ -116,8 +116,7 @@ namespace Android.Host
                 Deliver(existing, intent);
                 return;
             }
-            if (Top != null && Top.Type == type && Top.Instance?.IsFinishing != true
-                && (mode == LaunchMode.SingleTop || flags.HasFlag(ActivityFlags.SingleTop)))
+            if (Top != null && Top.Type == type && Top.Instance?.IsFinishing != true && mode == LaunchMode.SingleTop)
             {
                 Deliver(Top, intent);
                 return;
@@ -131,7 +130,7 @@ namespace Android.Host
             if (rec.Instance == null) { rec.Intent = intent; SyncTop(); return; }
             var a = rec.Instance;
             if (a.State == ActivityState.Resumed) a.PerformPause();
-            if (a.State == ActivityState.Created) { a.PerformRestart(); a.PerformStart(); }
+            if (a.State == ActivityState.Created) a.PerformStart();
             a.PerformNewIntent(intent);
             SyncTop();
         }
@@ -172,7 +171,6 @@ namespace Android.Host
             }
             a.PerformStart();
             if (saved != null) a.PerformRestoreInstanceState(saved);
-            a.PerformPostCreate(saved);
             return true;
         }
 
@@ -186,7 +184,7 @@ namespace Android.Host
             var target = Phone.Scanner != null ? ActivityState.Created : Phone.Prompt != null ? ActivityState.Started : ActivityState.Resumed;
             if (a.State == ActivityState.Resumed && target < ActivityState.Resumed) a.PerformPause();
             if (a.State == ActivityState.Started && target < ActivityState.Started) a.PerformStop();
-            if (a.State == ActivityState.Created && target >= ActivityState.Started) { a.PerformRestart(); a.PerformStart(); }
+            if (a.State == ActivityState.Created && target >= ActivityState.Started) a.PerformStart();
             if (a.State == ActivityState.Started && target == ActivityState.Resumed) a.PerformResume();
             RequestLayout();
         }
@@ -206,7 +204,7 @@ namespace Android.Host
                 var next = Top;
                 if (next != null && rec.ResultTo == next && next.Instance != null && a != null)
                 {
-                    if (next.Instance.State == ActivityState.Created) { next.Instance.PerformRestart(); next.Instance.PerformStart(); }
+                    if (next.Instance.State == ActivityState.Created) next.Instance.PerformStart();
                     next.Instance.PerformActivityResult(rec.RequestCode, a.ResultCode, a.ResultData);
                 }
                 SyncTop();
@@ -233,17 +231,11 @@ namespace Android.Host
             foreach (var r in Stack.AsEnumerable().Reverse().ToList()) Remove(r);
         }
 
-        /// <summary>A configuration change: the activity is saved, destroyed and created anew with the saved state, unless it handles the change itself.</summary>
+        /// <summary>A configuration change: the activity is saved, destroyed and created anew with the saved state.</summary>
         internal static void Rotate()
         {
             var rec = Top;
             if (rec?.Instance == null) return;
-            var changes = rec.Info.ConfigurationChanges;
-            if (changes.HasFlag(ConfigChanges.Orientation) && changes.HasFlag(ConfigChanges.ScreenSize))
-            {
-                rec.Instance.OnConfigurationChanged(Android.Content.Res.Resources.App.Configuration);
-                return;
-            }
             DoRecreate(rec);
         }
 

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Android.App;
-using Android.Content;
 using Android.OS;
 using Android.Views;
 
@@ -14,20 +13,13 @@ namespace Android.Host
     internal interface IHostedFragment
     {
         FragmentRecord Rec { get; }
-        void DoAttach(Activity host);
-        void DoCreate(Bundle saved);
+        void DoCreate(Bundle saved) { }
         View DoCreateView(LayoutInflater inflater, ViewGroup container, Bundle saved);
-        void DoViewCreated(View view, Bundle saved);
-        void DoActivityCreated(Bundle saved);
-        void DoStart();
-        void DoResume();
-        void DoPause();
-        void DoStop();
-        void DoDestroyView();
-        void DoDestroy();
-        void DoSave(Bundle outState);
-        void DoActivityResult(int requestCode, int resultCode, Intent data);
-        bool DoOptionsItemSelected(IMenuItem item);
+        void DoStart() { }
+        void DoResume() { }
+        void DoPause() { }
+        void DoStop() { }
+        void DoSave(Bundle outState) { }
     }
 
     internal sealed class FragmentRecord
@@ -53,8 +45,6 @@ namespace Android.Host
         Bundle _restored;
 
         internal FragmentHost(Activity activity) { _activity = activity; }
-
-        internal IEnumerable<IHostedFragment> All => _fragments;
 
         internal IHostedFragment FindByTag(string tag) => _fragments.FirstOrDefault(f => f.Rec.Tag == tag);
 
@@ -119,7 +109,6 @@ namespace Android.Host
                 {
                     case Initializing:
                         r.Host = _activity;
-                        f.DoAttach(_activity);
                         f.DoCreate(r.Saved);
                         break;
                     case Created:
@@ -128,9 +117,7 @@ namespace Android.Host
                         {
                             if (r.Container is Android.Support.V4.View.ViewPager vp) vp.SetPageView(r.Page, r.View);
                             else r.Container?.AddView(r.View);
-                            f.DoViewCreated(r.View, r.Saved);
                         }
-                        f.DoActivityCreated(r.Saved);
                         break;
                     case ActivityCreated: f.DoStart(); break;
                     case Started: f.DoResume(); break;
@@ -144,7 +131,6 @@ namespace Android.Host
                     case Resumed: f.DoPause(); break;
                     case Started: f.DoStop(); break;
                     case ActivityCreated:
-                        f.DoDestroyView();
                         if (r.View != null)
                         {
                             if (r.Container is Android.Support.V4.View.ViewPager vp) vp.SetPageView(r.Page, null);
@@ -153,7 +139,6 @@ namespace Android.Host
                         r.View = null;
                         break;
                     case Created:
-                        f.DoDestroy();
                         r.Host = null;
                         break;
                 }

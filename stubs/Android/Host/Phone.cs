@@ -40,9 +40,8 @@ namespace Android.Host
         internal static PermissionPrompt Prompt;
         internal static ScannerOverlay Scanner;
         static readonly NotificationManager s_notifications = new NotificationManager();
-        static readonly Android.Views.InputMethods.InputMethodManager s_ime = new Android.Views.InputMethods.InputMethodManager();
 
-        internal static string AppLabel => ResourceTable.Current?.AppLabel ?? App?.GetType().GetCustomAttribute<ApplicationAttribute>()?.Label ?? ResourceTable.Current?.PackageName;
+        internal static string AppLabel => ResourceTable.Current?.AppLabel ?? ResourceTable.Current?.PackageName;
 
         internal static void Event(string line) { lock (Events) Events.Add(line); }
 
@@ -80,7 +79,6 @@ namespace Android.Host
         internal static Java.Lang.Object GetSystemService(string name) => name switch
         {
             Context.NotificationService => s_notifications,
-            Context.InputMethodService => s_ime,
             _ => null,
         };
 

@@ -52,14 +52,6 @@ namespace Android.Host
 
         internal static ResourceTable Init(Assembly app) => Current = new ResourceTable(app);
 
-        static string KindOfClass(string className) => className.ToLowerInvariant() switch
-        {
-            "boolean" => "bool",
-            "animation" => "anim",
-            "attribute" => "attr",
-            var k => k,
-        };
-
         static Pkg Load(Assembly asm, string prefix, Type resourceClass)
         {
             var p = new Pkg { Assembly = asm };
@@ -67,7 +59,7 @@ namespace Android.Host
             {
                 foreach (var nested in resourceClass.GetNestedTypes())
                 {
-                    var kind = KindOfClass(nested.Name);
+                    var kind = nested.Name.ToLowerInvariant();
                     foreach (var f in nested.GetFields(BindingFlags.Public | BindingFlags.Static))
                     {
                         if (f.FieldType != typeof(int)) continue;
@@ -96,7 +88,6 @@ namespace Android.Host
                     continue;
                 }
                 var name = file.Contains('.') ? file.Substring(0, file.IndexOf('.')) : file;
-                if (kind == "mipmap") kind = "drawable";
                 if (kind == "layout" && qualifier.Length > 0 && !qualifier.StartsWith("v")) continue;
                 if (!p.Files.ContainsKey((kind, name)) || qualifier.Length == 0)
                     p.Files[(kind, name)] = res;
@@ -316,10 +307,7 @@ namespace Android.Host
         {
             var fromXml = Manifest?.Root?.Elements(element).Select(e => e.Attribute(AndroidNs + "name")?.Value)
                 ?? Enumerable.Empty<string>();
-            IEnumerable<string> fromAttrs = element == "uses-permission"
-                ? _app.Assembly.GetCustomAttributes<global::Android.App.UsesPermissionAttribute>().Select(a => a.Name)
-                : _app.Assembly.GetCustomAttributes<global::Android.App.PermissionAttribute>().Select(a => a.Name);
-            return fromXml.Concat(fromAttrs).Where(n => n != null).Select(n => n.Replace("@PACKAGE_NAME@", PackageName));
+            return fromXml.Where(n => n != null).Select(n => n.Replace("@PACKAGE_NAME@", PackageName));
         }
     }
 }

@@ -43,5 +43,5 @@ namespace Java.Util
 
 namespace Java.Util.Concurrent
 {
-    public enum TimeUnit { Nanoseconds, Microseconds, Milliseconds, Seconds, Minutes, Hours, Days }
+    public enum TimeUnit { }
 }

@@ -25,7 +25,6 @@ namespace Android.Support.V4.App
         public Fragment() { }
 
         public FragmentActivity Activity => _rec.Host as FragmentActivity;
-        public bool HasOptionsMenu { get; private set; }
 
         public void StartActivity(Intent intent)
         {
@@ -33,36 +32,16 @@ namespace Android.Support.V4.App
             _rec.Host.StartActivity(intent);
         }
 
-        public virtual void OnAttach(Context context) { }
-        public virtual void OnCreate(Bundle savedInstanceState) { }
         public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
-        public virtual void OnViewCreated(View view, Bundle savedInstanceState) { }
-        public virtual void OnActivityCreated(Bundle savedInstanceState) { }
-        public virtual void OnStart() { }
         public virtual void OnResume() { }
         public virtual void OnPause() { }
-        public virtual void OnStop() { }
-        public virtual void OnDestroyView() { }
-        public virtual void OnDestroy() { }
-        public virtual void OnDetach() { }
         public virtual void OnSaveInstanceState(Bundle outState) { }
         public virtual void OnActivityResult(int requestCode, int resultCode, Intent data) { }
-        public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
 
-        void IHostedFragment.DoAttach(Android.App.Activity host) => OnAttach(host);
-        void IHostedFragment.DoCreate(Bundle saved) => OnCreate(saved);
         View IHostedFragment.DoCreateView(LayoutInflater inflater, ViewGroup container, Bundle saved) => OnCreateView(inflater, container, saved);
-        void IHostedFragment.DoViewCreated(View view, Bundle saved) => OnViewCreated(view, saved);
-        void IHostedFragment.DoActivityCreated(Bundle saved) => OnActivityCreated(saved);
-        void IHostedFragment.DoStart() => OnStart();
         void IHostedFragment.DoResume() => OnResume();
         void IHostedFragment.DoPause() => OnPause();
-        void IHostedFragment.DoStop() => OnStop();
-        void IHostedFragment.DoDestroyView() => OnDestroyView();
-        void IHostedFragment.DoDestroy() { OnDestroy(); OnDetach(); }
         void IHostedFragment.DoSave(Bundle outState) => OnSaveInstanceState(outState);
-        void IHostedFragment.DoActivityResult(int requestCode, int resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
-        bool IHostedFragment.DoOptionsItemSelected(IMenuItem item) => HasOptionsMenu && OnOptionsItemSelected(item);
     }
 
     public class FragmentManager : Java.Lang.Object
@@ -113,12 +92,11 @@ namespace Android.Support.V4.App
 
         public class InboxStyle : Style
         {
-            string _title, _summary;
             readonly List<string> _lines = new List<string>();
-            public InboxStyle SetBigContentTitle(string title) { _title = title; return this; }
-            public InboxStyle SetSummaryText(string cs) { _summary = cs; return this; }
+            public InboxStyle SetBigContentTitle(string title) => this;
+            public InboxStyle SetSummaryText(string cs) => this;
             public InboxStyle AddLine(string cs) { _lines.Add(cs); return this; }
-            internal override void Apply(Notification n) { n.BigTitle = _title; n.Summary = _summary; n.Lines.AddRange(_lines); }
+            internal override void Apply(Notification n) => n.Lines.AddRange(_lines);
         }
 
         public class Builder : Java.Lang.Object

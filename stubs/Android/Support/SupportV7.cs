@@ -4,9 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Xml.Linq;
 using Android.Content;
-using Android.Host;
 using Android.OS;
 
 namespace Android.Support.V7.Widget
@@ -18,16 +16,6 @@ namespace Android.Support.V7.Widget
         public string Title { get; set; }
         public string Subtitle { get; set; }
         public void SetTitle(int resId) => Title = Context.Resources.GetString(resId);
-
-        internal override void ApplyAttributes(XElement e, ResourceTable res, Java.Util.Locale locale)
-        {
-            base.ApplyAttributes(e, res, locale);
-            XNamespace app = "http://schemas.android.com/apk/res-auto";
-            var t = e.Attribute(app + "title")?.Value ?? e.Attribute(ResourceTable.AndroidNs + "title")?.Value;
-            if (t != null) Title = res.ResolveText(t, locale);
-            var s = e.Attribute(app + "subtitle")?.Value;
-            if (s != null) Subtitle = res.ResolveText(s, locale);
-        }
     }
 }
 

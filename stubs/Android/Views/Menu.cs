@@ -24,10 +24,6 @@ namespace Android.Views
         internal MenuItemImpl(int id, string title) { ItemId = id; Title = title; }
         public int ItemId { get; }
         internal string Title { get; set; }
-        public bool IsVisible { get; private set; } = true;
-        public bool IsEnabled { get; private set; } = true;
-        public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
-        public IMenuItem SetEnabled(bool enabled) { IsEnabled = enabled; return this; }
     }
 
     internal sealed class MenuImpl : Java.Lang.Object, IMenu
@@ -53,10 +49,8 @@ namespace Android.Views
             var A = ResourceTable.AndroidNs;
             foreach (var e in doc.Root.Descendants("item"))
             {
-                var item = (MenuItemImpl)menu.Add(0, res.ResolveId(e.Attribute(A + "id")?.Value), 0,
+                menu.Add(0, res.ResolveId(e.Attribute(A + "id")?.Value), 0,
                     new Java.Lang.String(res.ResolveText(e.Attribute(A + "title")?.Value, _context.Resources.Locale) ?? ""));
-                if (e.Attribute(A + "visible")?.Value == "false") item.SetVisible(false);
-                if (e.Attribute(A + "enabled")?.Value == "false") item.SetEnabled(false);
             }
         }
     }

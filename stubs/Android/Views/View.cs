@@ -55,7 +55,6 @@ namespace Android.Views
         public float Alpha { get; set; } = 1f;
         public Java.Lang.Object Tag { get; set; }
         public bool Focusable { get; set; }
-        public bool Clickable { get; set; }
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
         public Android.Graphics.Drawables.Drawable Background { get; set; }
 
@@ -122,9 +121,7 @@ namespace Android.Views
         internal string KindName => GetType().Name;
     }
 
-    public interface IViewParent : Android.Runtime.IJavaObject { }
-
-    public abstract class ViewGroup : View, IViewParent
+    public abstract class ViewGroup : View
     {
         public class LayoutParams : Java.Lang.Object
         {

@@ -29,7 +29,7 @@ namespace Android.Widget
         View GetDropDownView(int position, View convertView, ViewGroup parent);
     }
 
-    public enum ChoiceMode { None = 0, Single = 1, Multiple = 2, MultipleModal = 3 }
+    public enum ChoiceMode { None = 0, Single = 1, MultipleModal = 3 }
 
     public abstract class BaseAdapter : Java.Lang.Object, IListAdapter, ISpinnerAdapter
     {
@@ -117,16 +117,12 @@ namespace Android.Widget
 
         public override void AddView(View child, int index) => throw new NotSupportedException("addView(View, int) is not supported in AdapterView");
 
-        /// <summary>The owner's own click handling (ListActivity.OnListItemClick), replaced by an ItemClick handler as setOnItemClickListener replaces it.</summary>
-        internal Action<ItemClickEventArgs> DefaultItemClick;
-
         public virtual bool PerformItemClick(View view, int position, long id)
         {
-            var args = new ItemClickEventArgs(view, position, id);
             var h = ItemClick;
-            if (h != null) { h(this, args); return true; }
-            if (DefaultItemClick != null) { DefaultItemClick(args); return true; }
-            return false;
+            if (h == null) return false;
+            h(this, new ItemClickEventArgs(view, position, id));
+            return true;
         }
 
         internal void FireSelected(int position)
@@ -176,17 +172,6 @@ namespace Android.Widget
             foreach (var row in Children.ToList()) any |= row.OnLayoutPass();
             return any;
         }
-
-        internal override void ApplyAttributes(XElement e, ResourceTable res, Java.Util.Locale locale)
-        {
-            base.ApplyAttributes(e, res, locale);
-            var entries = e.Attribute(ResourceTable.AndroidNs + "entries")?.Value;
-            if (entries != null)
-                SetEntries(new ArrayAdapter(Context, this is Spinner ? Android.Resource.Layout.SimpleSpinnerItem : Android.Resource.Layout.SimpleListItem1,
-                    res.GetStringArray(res.ResolveId(entries), locale)));
-        }
-
-        internal abstract void SetEntries(ArrayAdapter adapter);
     }
 
     public abstract class AdapterView<T> : AdapterView where T : IAdapter
@@ -194,7 +179,6 @@ namespace Android.Widget
         protected AdapterView(Context context) : base(context) { }
         public abstract T Adapter { get; set; }
         internal override IAdapter RawAdapter => Adapter;
-        internal override void SetEntries(ArrayAdapter adapter) => Adapter = (T)(object)adapter;
     }
 
     public abstract class AbsListView : AdapterView<IListAdapter>
@@ -253,8 +237,7 @@ namespace Android.Widget
                 SetItemChecked(position, !IsItemChecked(position));
                 return true;
             }
-            if (ChoiceMode is ChoiceMode.Single or ChoiceMode.Multiple)
-                SetItemChecked(position, ChoiceMode == ChoiceMode.Single || !IsItemChecked(position));
+            if (ChoiceMode == ChoiceMode.Single) SetItemChecked(position, true);
             return base.PerformItemClick(view, position, id);
         }
 
@@ -268,7 +251,6 @@ namespace Android.Widget
             ChoiceMode = e.Attribute(ResourceTable.AndroidNs + "choiceMode")?.Value switch
             {
                 "singleChoice" => ChoiceMode.Single,
-                "multipleChoice" => ChoiceMode.Multiple,
                 "multipleChoiceModal" => ChoiceMode.MultipleModal,
                 _ => ChoiceMode,
             };

@@ -47,7 +47,7 @@ namespace Android.Widget
 
     public class Button : TextView
     {
-        public Button(Context context) : base(context) { Clickable = true; }
+        public Button(Context context) : base(context) { }
     }
 
     public class CheckedTextView : TextView
@@ -131,7 +131,7 @@ namespace Android.Widget
 
     public class ImageButton : ImageView
     {
-        public ImageButton(Context context) : base(context) { Clickable = true; Focusable = true; }
+        public ImageButton(Context context) : base(context) { Focusable = true; }
     }
 
     public class ProgressBar : View
