@@ -60,7 +60,9 @@ public class AccessControlTests : IDisposable
     public void TheParticipantViewShowsTheLineAndChecksItIn()
     {
         using var phone = AtTheDoor();
-        phone.Do("tap btn_search");
+        // Opened with no stored ticket line, it offers no check-in.
+        Assert.Contains("[btnOK] Button \"\" disabled", phone.Do("start Participant accesscontrol=true"));
+        phone.Do("back", "tap btn_search");
         var ola = phone.Do("pick searchListView 1");
         Assert.Contains("title: \"Participant\" [up]", ola);
         Assert.Matches("\"Member\"\n  row \\d+: \"No\"", ola);

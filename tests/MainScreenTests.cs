@@ -32,7 +32,9 @@ public class MainScreenTests : IDisposable
     [Fact]
     public void AllEventsFilterByDateAndSearchText()
     {
-        using var phone = SignedIn();
+        using var relay = new Relay(_service.Url);
+        using var phone = new Phone(relay.Url);
+        SignInTests.SignIn(phone);
         var upcoming = phone.Do("tap btn_allevents");
         Assert.Contains("[eventListView] ListView (4 rows)", upcoming);
         Assert.DoesNotContain("Spring Concert", upcoming);
@@ -43,6 +45,13 @@ public class MainScreenTests : IDisposable
         Assert.Contains("[eventListView] ListView (1 rows)\n  row 0: \"Jazz Night\"", found);
         Assert.DoesNotContain("textNoHits", found);
         Assert.Contains("[textHeader] TextView \"Jazz Night\"", phone.Do("pick eventListView 0"));
+
+        // A search without hits after one that could not reach the service shows no hits again.
+        relay.Online = false;
+        Assert.Contains("[textNoHits] TextView \"No network connection\"", phone.Do("back", "enter eventSelectorSearchField"));
+        relay.Online = true;
+        var none = phone.Do("type eventSelectorSearchField zzz", "enter eventSelectorSearchField");
+        Assert.Contains("[img] ImageView <nohits>\n[textNoHits] TextView \"No hits\"", none);
     }
 
     [Fact]
@@ -85,6 +94,13 @@ public class MainScreenTests : IDisposable
         var meeting = phone.Do("back", "pick eventListView 1");
         Assert.Contains("[textFreeSeats] TextView \"57\"", meeting);
         Assert.DoesNotContain("layoutAccessControl", meeting);
+
+        // Its favourite removed meanwhile, a reload offers the subscribe button again.
+        Assert.DoesNotContain("[btnMainSubscribe]", meeting);
+        phone.Do("start FavoritesActivity", "menu action_edit", "pick listView 1", "menu action_delete", "back");
+        var unsubscribed = phone.Do("menu action_reload");
+        Assert.Contains("[btnMainSubscribe] Button", unsubscribed);
+        Assert.DoesNotContain("[switchDaily]", unsubscribed);
     }
 
     [Fact]

@@ -22,6 +22,21 @@ public sealed class Relay : IDisposable
     public string LastReply { get; private set; }
     public string LastRequest { get; private set; }
 
+    /// <summary>Set to false, the relay refuses connections, as a service the phone can't reach.</summary>
+    public bool Online
+    {
+        set
+        {
+            if (!value)
+            {
+                _listener.Stop();
+                return;
+            }
+            _listener.Start();
+            _ = Task.Run(Serve);
+        }
+    }
+
     public Relay(string target)
     {
         _target = target;

@@ -52,15 +52,15 @@ namespace AndroidAccessControl
             }
             else
             {
+                // Compared before the login data is cleared and dom.AffID stored, so this tests
+                // against the domain signed in to before.
+                bool domainChanged = dom.AffID != SettingsManager.Instance.AffID;
+
                 // Login data is cleared before the new user data is stored.
                 SettingsManager.Instance.ClearLoginData();
 
                 //store the authenticated domain user data
                 SettingsManager.Instance.SetUserData(res.FullName, _username, _password, res.ClubCount, dom.AffID, dom.AffName, _domains.Domains.Count, res.Token);
-
-                // Compared after SetUserData has stored dom.AffID, so this tests against the newly
-                // stored value.
-                bool domainChanged = dom.AffID != SettingsManager.Instance.AffID;
 
                 //currency
                 SettingsManager.Instance.Currency = res.Currency;

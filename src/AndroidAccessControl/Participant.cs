@@ -73,9 +73,12 @@ namespace AndroidAccessControl
             }
 
             // With no stored detail the activity returns before the list is set up and before any
-            // request is sent, so the screen shows no details.
+            // request is sent, so the screen shows no details and the action button stays off.
             if (_detail == null)
+            {
+                _actionButton.Enabled = false;
                 return;
+            }
 
             _listView = FindViewById<ListView>(Resource.Id.participantListView);
             _listView.Divider = null;

@@ -37,7 +37,7 @@ namespace AndroidAccessControl
             // An empty or "0" language means none has been chosen yet. It is set from the device
             // locale and saved, so this only happens once.
             if (lang == string.Empty || lang == "0") {
-                if (Locale.Default.DisplayLanguage.Contains ("nb"))
+                if (Locale.Default.Language.Contains ("nb"))
                     lang = "no";
                 else
                     lang = "en";

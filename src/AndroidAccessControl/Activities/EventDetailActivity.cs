@@ -247,16 +247,23 @@ namespace AndroidAccessControl.Activities
                 _notificationView.Visibility = ViewStates.Visible;
             }
 
-            // The subscribe button is only ever hidden here; when there is no subscription it
-            // keeps its current visibility.
+            // The subscribe button shows only when there is no subscription.
             if(_isSubscription)
             {
                 _addFavoriteView.Visibility = ViewStates.Gone;
+            }
+            else
+            {
+                _addFavoriteView.Visibility = ViewStates.Visible;
             }
 
             if(_data.ParticipantCount < 1)
             {
                 _btnShowAttendees.Visibility = ViewStates.Gone;
+            }
+            else
+            {
+                _btnShowAttendees.Visibility = ViewStates.Visible;
             }
         }
 
@@ -291,6 +298,13 @@ namespace AndroidAccessControl.Activities
             _data = data;
 
             _textHeader.Text = data.Name;
+            // A reload or another event starts from the plain text colour, so only the highlights
+            // below that apply to this data show.
+            var textColor = this.Resources.GetColor(Resource.Color.text);
+            _textNrParticipants.SetTextColor(textColor);
+            _textFreeSeats.SetTextColor(textColor);
+            _textAccessCount.SetTextColor(textColor);
+            _textNoAccessCount.SetTextColor(textColor);
             _textNrParticipants.Text = data.ParticipantCount.ToString();
             if(data.ParticipantCount > 0)
             {
@@ -318,7 +332,7 @@ namespace AndroidAccessControl.Activities
             _hasAccessControl = data.HasAccessControl;
             if (data.HasAccessControl)
             {
-                
+                _layoutAccessControl.Visibility = ViewStates.Visible;
                 if(data.CheckinCount > 0)
                 {
                     _textAccessCount.SetTextColor(this.Resources.GetColor(Resource.Color.highlight));
@@ -362,13 +376,18 @@ namespace AndroidAccessControl.Activities
         }
 
         /// <summary>
-        /// Toggles between the two panels. Unsubscribing only changes the views and sends no
-        /// request.
+        /// Toggles between the two panels once the service has removed or added the favourite.
         /// </summary>
         private async void SubscribeToEvent()
         {
             if (_isSubscription == true)
             {
+                Response res = await ParticipantService.Instance.RemoveFavoriteEvent(_data.FavoriteID);
+                if (res.IsSuccess == false)
+                {
+                    return;
+                }
+
                 _isSubscription = false;
                 _addFavoriteView.Alpha = 0;
                 _addFavoriteView.Visibility = ViewStates.Visible;
@@ -384,13 +403,14 @@ namespace AndroidAccessControl.Activities
             }
             else
             {
-                // Set before the request, so a failed add leaves the flag true while the subscribe
-                // button stays on screen.
+                // Set before the request and cleared again when the add fails, as the subscribe
+                // button then stays on screen.
                 _isSubscription = true;
                 AddFavoriteResponse res = await ParticipantService.Instance.AddFavoriteEvent(_data.ID);
                 
                 if (res.IsSuccess == false || res.FavoriteID < 1)
                 {
+                    _isSubscription = false;
                     return;
                 }
 

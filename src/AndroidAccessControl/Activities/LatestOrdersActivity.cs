@@ -88,7 +88,7 @@ namespace AndroidAccessControl.Activities
 
                 BarcodeResult res = await ParticipantService.Instance.SearchBarcodeOrders(orderDetailId.ToString(), SearchMode.OrderDetailID);
                 // Only the first matching detail is passed on; an empty result throws here, is
-                // logged and rethrown.
+                // logged, told to the user and rethrown.
                 ApplicationManager.Instance.LastBarcodeDetail = res.Details[0];
                 Intent intent = new Intent(this, typeof(Participant));
 
@@ -100,6 +100,7 @@ namespace AndroidAccessControl.Activities
             catch (System.Exception ex)
             {
                 System.Console.WriteLine(ex);
+                Util.ShowAlert(this, Resource.String.msg_error_title, Resource.String.msg_error_api);
                 throw;
 
             }

@@ -89,9 +89,6 @@ namespace AndroidAccessControl.CODE
 
         void PrepareView(bool isNetworkError)
         {
-            if (!isNetworkError)
-                return;
-
             ImageView img = (_noHitsView.Target as View).FindViewById(Resource.Id.img) as ImageView;
             TextView txt = (_noHitsView.Target as View).FindViewById(Resource.Id.textNoHits) as TextView;
 
@@ -99,6 +96,12 @@ namespace AndroidAccessControl.CODE
             {
                 img.SetImageResource(Resource.Drawable.nohitsnoWifi);
                 txt.SetText(Resource.String.error_no_network_connection);
+            }
+            else
+            {
+                // A network error shown before must not stay on a later no-hits result.
+                img.SetImageResource(Resource.Drawable.nohits);
+                txt.SetText(Resource.String.label_nohits);
             }
         }
 
