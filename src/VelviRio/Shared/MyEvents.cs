@@ -152,6 +152,7 @@ namespace VelviRio.Shared
                 {
                     EventID = evnt.EventID,
                     EventName = evnt.EventName,
+                    ClubID = evnt.ClubID,
                     Club = evnt.Club,
                     HasNotifications = evnt.HasNotifications,
                     Schedule = evnt.Schedule

@@ -29,6 +29,8 @@ namespace VelviRio.Shared
             ParticipantName = string.Empty;
             EventName = string.Empty;
             ParticipantEmail = string.Empty;
+            PayDateAsString = string.Empty;
+            SumAsString = string.Empty;
         }
     }
 }

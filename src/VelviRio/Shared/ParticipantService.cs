@@ -42,7 +42,7 @@ namespace VelviRio.Shared
             var encrypted = new AppService.code.Crypto().EncryptString(password);
             // The password is encrypted first and then URL-escaped, because the encrypted text may
             // contain characters that are not valid in a query string.
-            var query = PathManager.PrepareQuery(string.Format("Authenticate_affid?username={0}&password={1}&affid={2}", username, System.Uri.EscapeDataString(encrypted), affID));
+            var query = PathManager.PrepareQuery(string.Format("Authenticate_affid?username={0}&password={1}&affid={2}", System.Uri.EscapeDataString(username), System.Uri.EscapeDataString(encrypted), affID));
             var connect = new WsConnect("User");
             var response = await connect.MakeAsyncRequest(query);
             var result = new User();
@@ -121,7 +121,7 @@ namespace VelviRio.Shared
         {
             var crypto = new AppService.code.Crypto();
             var encrypted = crypto.EncryptString(password);
-            var query = PathManager.PrepareQuery(string.Format("authenticate_domain?username={0}&password={1}", username, System.Uri.EscapeDataString(encrypted)));
+            var query = PathManager.PrepareQuery(string.Format("authenticate_domain?username={0}&password={1}", System.Uri.EscapeDataString(username), System.Uri.EscapeDataString(encrypted)));
             var connect = new WsConnect("DomainList");
             var response = await connect.MakeAsyncRequest(query);
             var result = new DomainList();
@@ -365,7 +365,7 @@ namespace VelviRio.Shared
 
         public async Task<BarcodeResult> SearchBarcodeOrders(string searchString, SearchMode mode,string eventIDs = "")
         {
-            var query = PathManager.PrepareQuery(string.Format("search_v2?searchString={0}&searchType={1}&eventIDs={2}", searchString, (int)mode,eventIDs));
+            var query = PathManager.PrepareQuery(string.Format("search_v2?searchString={0}&searchType={1}&eventIDs={2}", System.Uri.EscapeDataString(searchString), (int)mode,eventIDs));
             var connect = new WsConnect("barcoderesults",true);
             var response = await connect.MakeAsyncRequest(query);
 
@@ -443,7 +443,7 @@ namespace VelviRio.Shared
 
         public async Task<BarcodeResult> SearchAttendees(string searchString,int eventID)
         {
-            var query = PathManager.PrepareQuery(string.Format("attendees_v2?searchString={0}&eventID={1}", searchString, eventID));
+            var query = PathManager.PrepareQuery(string.Format("attendees_v2?searchString={0}&eventID={1}", System.Uri.EscapeDataString(searchString), eventID));
             var connect = new WsConnect("barcoderesults", true);
             var response = await connect.MakeAsyncRequest(query);
 
@@ -843,8 +843,8 @@ namespace VelviRio.Shared
             try
             {
                 // The parsed object replaces the instance that received the copied status, so on
-                // this path IsSuccess and Error start from a fresh BarcodeResult, and only a found
-                // order sets IsSuccess.
+                // this path IsSuccess and Error start from a fresh BarcodeResult (an empty one when
+                // the reply holds no order), and only a found order sets IsSuccess.
                 result = (from c in response.ResponseXml.Elements("BarcodeResult")
                           select new BarcodeResult
                           {
@@ -853,7 +853,7 @@ namespace VelviRio.Shared
                               ArrangementName = c.Element("ArrangementName").Value,
                               ArrangementID = c.Element("ArrangementID").Value.ToInt(),
                               Currency=c.Element("Currency").NodeValueOrDefault().ToCurrency()
-                          }).FirstOrDefault();
+                          }).FirstOrDefault() ?? new BarcodeResult();
 
                 // Details and prices are only parsed when an order with a positive ID came back;
                 // an ID of 0 means no order matched the barcode.
