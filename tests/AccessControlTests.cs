@@ -1,8 +1,8 @@
 namespace AccessControl.Tests;
 
 /// <summary>
-/// J11 to J18: access control at the door (event, search, participant, scanning, the
-/// multi-event and price screens), on the seeded data.
+/// Access control at the door (event, search, participant, scanning, the multi-event and
+/// price screens), on the seeded data.
 /// </summary>
 public class AccessControlTests : IDisposable
 {

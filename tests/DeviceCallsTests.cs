@@ -3,7 +3,7 @@ using VelviRio.Shared;
 namespace AccessControl.Tests;
 
 /// <summary>
-/// J22: the public service calls that no screen makes.
+/// The public service calls that no screen makes.
 /// </summary>
 [Collection("service")]
 public class DeviceCallsTests

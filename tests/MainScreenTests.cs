@@ -1,8 +1,8 @@
 namespace AccessControl.Tests;
 
 /// <summary>
-/// J5 to J10 and J21 on the main screen and the event detail: the main screen and the club switch,
-/// all events, the event detail, favourites, settlements, latest orders.
+/// The main screen and the event detail: the main screen and the club switch, all events, the
+/// event detail, favourites, settlements, latest orders.
 /// </summary>
 public class MainScreenTests : IDisposable
 {

@@ -3,7 +3,7 @@ using System.Xml.Linq;
 namespace AccessControl.Tests;
 
 /// <summary>
-/// J19 and J20: the settings screen (language, push, sign out) and the notifications of push messages.
+/// The settings screen (language, push, sign out) and the notifications of push messages.
 /// </summary>
 public class SettingsPushTests : IDisposable
 {

@@ -1,7 +1,7 @@
 namespace AccessControl.Tests;
 
 /// <summary>
-/// J1 to J4: the start, the sign-in with one and with several organisations, the register link.
+/// The start, the sign-in with one and with several organisations, the register link.
 /// </summary>
 public class SignInTests : IDisposable
 {
