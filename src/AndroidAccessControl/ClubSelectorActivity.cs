@@ -23,7 +23,7 @@ namespace AndroidAccessControl
 	{
 		private List<Club> _list;
 
-		private bool _isMyEVentSelector;
+		private bool _isMyEventSelector;
 
 		protected override async void OnCreate(Bundle bundle)
 		{			
@@ -31,7 +31,7 @@ namespace AndroidAccessControl
 
 			ApplicationManager.SetupLanguage(BaseContext);
 
-			_isMyEVentSelector = Intent.GetBooleanExtra("myEventSelector", false);
+			_isMyEventSelector = Intent.GetBooleanExtra("myEventSelector", false);
 
 			// Clubs load in the background after OnCreate returns, so _list stays null until
 			// ShowList runs.

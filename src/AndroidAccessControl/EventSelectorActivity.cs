@@ -24,7 +24,7 @@ namespace AndroidAccessControl
     {
         private List<Event> _list;
 
-        bool _isMyEVentSelector;
+        bool _isMyEventSelector;
         Spinner _dateSpinner;
         ListView _listView;
         EditText _searchField;
@@ -39,7 +39,7 @@ namespace AndroidAccessControl
             base.OnCreate(bundle);
             ApplicationManager.SetupLanguage(BaseContext);
 
-            _isMyEVentSelector = Intent.GetBooleanExtra("myEventSelector", false);
+            _isMyEventSelector = Intent.GetBooleanExtra("myEventSelector", false);
             _clubID = SettingsManager.Instance.ClubID;
             this.SetContentView(Resource.Layout.eventSelectorLayout);
             var toolbar = FindViewById<Android.Support.V7.Widget.Toolbar>(Resource.Id.customToolbar);
@@ -67,14 +67,14 @@ namespace AndroidAccessControl
         {
             base.OnResume();
             _searchField.KeyPress += OnSearchKeyPress;
-            _dateSpinner.ItemSelected += OnDataSpinnerItemSelected;
+            _dateSpinner.ItemSelected += OnDateSpinnerItemSelected;
             _listView.ItemClick += OnListViewClick;
         }
         protected override void OnPause()
         {
             base.OnPause();
             _searchField.KeyPress -= OnSearchKeyPress;
-            _dateSpinner.ItemSelected -= OnDataSpinnerItemSelected;
+            _dateSpinner.ItemSelected -= OnDateSpinnerItemSelected;
             _listView.ItemClick -= OnListViewClick;
         }
 
@@ -103,7 +103,7 @@ namespace AndroidAccessControl
         /// The spinner position is sent as the date-range value, so the order of spinnerDateValues
         /// must match what the server expects.
         /// </summary>
-        protected void OnDataSpinnerItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
+        protected void OnDateSpinnerItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
         {
             _currentDateValue = e.Position;
             LoadEvents();
@@ -114,11 +114,11 @@ namespace AndroidAccessControl
             // _list is set only by ShowList, so a tap is expected only after a successful load has
             // filled the adapter.
             var item = _list[e.Position];
-            if (_isMyEVentSelector)
+            if (_isMyEventSelector)
             {
-                var activity = new Intent(this, typeof(EventDetailActivity));
-                activity.PutExtra("eventID", item.ID);
-                StartActivity(activity);
+                var intent = new Intent(this, typeof(EventDetailActivity));
+                intent.PutExtra("eventID", item.ID);
+                StartActivity(intent);
             }
             else
             {
@@ -136,14 +136,14 @@ namespace AndroidAccessControl
         {
             _loader.ShowLoad();
             // The flag is negated, so the "my events" mode sends false to the service.
-            var response = await ClubService.Instance.LoadEvents(_clubID, !_isMyEVentSelector, _currentDateValue, _searchField.Text);
+            var response = await ClubService.Instance.LoadEvents(_clubID, !_isMyEventSelector, _currentDateValue, _searchField.Text);
             _loader.ShowResult(response);
             if (!response.IsSuccess)
             {
                 // A connection failure shows no "no events" message.
                 if (response.Error.ErrorMode != ErrorMode.CouldNotConnect)
                 {
-                    if (_isMyEVentSelector)
+                    if (_isMyEventSelector)
                     {
                         ShowError(Resources.GetString(Resource.String.noSelectedEvents));
                     }

@@ -162,7 +162,7 @@ namespace AndroidAccessControl
 			{
 				// Computed before SetUserData stores the new affid; read after the call, it would
 				// compare the value with itself and always be false.
-				var wasFirstAffidLogin = affid != SettingsManager.Instance.AffID;
+				var domainChanged = affid != SettingsManager.Instance.AffID;
 
 				SettingsManager.Instance.SetUserData(response.FullName, username, password, 
 					response.ClubCount, affid, affName, affCount, response.Token);
@@ -171,7 +171,7 @@ namespace AndroidAccessControl
 
 				// The club is reset when none is stored yet or the organisation changed, so a club
 				// from another organisation is never kept.
-				if (SettingsManager.Instance.ClubID < 1 || wasFirstAffidLogin)
+				if (SettingsManager.Instance.ClubID < 1 || domainChanged)
 				{
 					SettingsManager.Instance.SetCurrentClub(response.Club.ClubID, response.Club.ClubName);
 				}
@@ -241,11 +241,11 @@ namespace AndroidAccessControl
 				SettingsManager.Instance.SetUserData(response.FullName, username, password, response.ClubCount, 
 					dom.AffID, dom.AffName, domainCount, response.Token);
 
-				var wasFirstAffidLogin = dom.AffID != SettingsManager.Instance.AffID;
+				var domainChanged = dom.AffID != SettingsManager.Instance.AffID;
 
 				SettingsManager.Instance.Currency = response.Currency;
 
-				if (SettingsManager.Instance.ClubID < 1 || wasFirstAffidLogin)
+				if (SettingsManager.Instance.ClubID < 1 || domainChanged)
 				{
 					SettingsManager.Instance.SetCurrentClub(response.Club.ClubID, response.Club.ClubName);
 				}

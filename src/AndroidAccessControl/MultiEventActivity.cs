@@ -79,9 +79,9 @@ namespace AndroidAccessControl
             if (item.ItemId == Resource.Id.menu_delete)
             {
                 //delete event(s)
-                foreach (var item2 in _selectedItems)
+                foreach (var eventID in _selectedItems)
                 {
-                    MyEvents.Instance.RemoveSelectedEvent(item2);
+                    MyEvents.Instance.RemoveSelectedEvent(eventID);
                 }
 
                 LoadEvents();

@@ -22,7 +22,7 @@ namespace AndroidAccessControl
 	{
 		private List<Event> _list;
 
-		private bool _isMyEVentSelector;
+		private bool _isMyEventSelector;
 
 		private Spinner _dateSpinner;
 		private ListView _listView;
@@ -44,7 +44,7 @@ namespace AndroidAccessControl
 
 			// One activity serves two modes: a flag from the caller chooses between browsing the
 			// user's own events and choosing events for access control.
-			_isMyEVentSelector = Intent.GetBooleanExtra("myEventSelector", false);
+			_isMyEventSelector = Intent.GetBooleanExtra("myEventSelector", false);
 			_clubID = SettingsManager.Instance.ClubID;
 
 			SetContentView(Resource.Layout.EventSelector);
@@ -66,7 +66,7 @@ namespace AndroidAccessControl
 			_nohitsView = FindViewById(Resource.Id.NoHitsView);
 			_loader = new LoadingHelper(this, _loadingView, _listView, _nohitsView);
 
-			if(_isMyEVentSelector==false)
+			if(_isMyEventSelector==false)
 			{
 				// Selected events are loaded only in access control mode; _multiEvents stays null
 				// in the other mode and is never used there.
@@ -79,7 +79,7 @@ namespace AndroidAccessControl
 			base.OnResume();
 
 			_searchField.KeyPress += OnSearchKeyPress;
-			_dateSpinner.ItemSelected += OnDataSpinnerItemSelected;
+			_dateSpinner.ItemSelected += OnDateSpinnerItemSelected;
 			_listView.ItemClick += OnListViewClick;
 		}
 
@@ -88,7 +88,7 @@ namespace AndroidAccessControl
 			base.OnPause();
 
 			_searchField.KeyPress -= OnSearchKeyPress;
-			_dateSpinner.ItemSelected -= OnDataSpinnerItemSelected;
+			_dateSpinner.ItemSelected -= OnDateSpinnerItemSelected;
 			_listView.ItemClick -= OnListViewClick;
 		}
 
@@ -115,7 +115,7 @@ namespace AndroidAccessControl
 			}
 		}
 
-		protected void OnDataSpinnerItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
+		protected void OnDateSpinnerItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
 		{			
 			// The spinner position itself is sent to the server as the date filter, so the array
 			// order defines the filter values.
@@ -127,7 +127,7 @@ namespace AndroidAccessControl
 		{
 			var ev = _list[e.Position];
 
-			if(_isMyEVentSelector)
+			if(_isMyEventSelector)
 			{
 				var intent = new Intent(this, typeof(EventDetailActivity));
 				intent.PutExtra("eventID", ev.ID);
@@ -163,14 +163,14 @@ namespace AndroidAccessControl
 		{
 			_loader.ShowLoad();
 
-			var response = await ClubService.Instance.LoadEvents(_clubID, _isMyEVentSelector==false, _currentDateValue, _searchField.Text);
+			var response = await ClubService.Instance.LoadEvents(_clubID, _isMyEventSelector==false, _currentDateValue, _searchField.Text);
 			_loader.ShowResult(response);
 
 			if (!response.IsSuccess)
 			{
 				if (response.Error.ErrorMode != ErrorMode.CouldNotConnect)
 				{
-					if (_isMyEVentSelector)
+					if (_isMyEventSelector)
 					{
 						ShowError(Resources.GetString(Resource.String.dlg_error_load_events_with_sales));
 					}

@@ -164,13 +164,13 @@ namespace AndroidAccessControl
         {
             // Indexes the filtered list, so _filteredResult must be the same list that the current
             // adapter shows.
-            var loc = _filteredResult[args.Position];
+            var detail = _filteredResult[args.Position];
             var intent = new Intent(this, typeof(Participant));
             intent.PutExtra("orderID", _result.OrderID);
-            intent.PutExtra("detailID", loc.OrderDetailID);
+            intent.PutExtra("detailID", detail.OrderDetailID);
             intent.PutExtra("singleEvent", _singleEvent);
             intent.PutExtra("accesscontrol", _isAccessControl);
-            ApplicationManager.Instance.LastBarcodeDetail = loc;
+            ApplicationManager.Instance.LastBarcodeDetail = detail;
 
             StartActivity(intent);
         }
