@@ -48,8 +48,6 @@ namespace AndroidAccessControl
             ApplicationManager.SetupLanguage(this.BaseContext);
             _curLanguage = SettingsManager.Instance.Language;
 
-            var lang = Locale.Default.DisplayLanguage;
-
             this.SetContentView (Resource.Layout.activity_main);
 
             var toolbar = FindViewById<Android.Support.V7.Widget.Toolbar>(Resource.Id.toolbar);
@@ -78,8 +76,8 @@ namespace AndroidAccessControl
 
             if (bundle != null) 
             {
-                var t = bundle.GetInt ("POS");
-                _viewPager.SetCurrentItem (t, true);
+                var position = bundle.GetInt ("POS");
+                _viewPager.SetCurrentItem (position, true);
             }
             else
             {
@@ -172,11 +170,11 @@ namespace AndroidAccessControl
         }
 
         #region IOnPageChangeListener implementation
-        public void OnPageScrollStateChanged (int p0)
+        public void OnPageScrollStateChanged (int state)
         {
 
         }
-        public void OnPageScrolled (int p0, float p1, int p2)
+        public void OnPageScrolled (int position, float positionOffset, int positionOffsetPixels)
         {
 
         }

@@ -16,8 +16,8 @@ namespace AndroidAccessControl
     {
         private string _barcode;
         private Android.Widget.ListView _listView;
-        private Android.Widget.Button _button1;
-        private Android.Widget.Button _button2;
+        private Android.Widget.Button _checkinButton;
+        private Android.Widget.Button _checkoutButton;
         private BarcodeResult _dataContent;
 
         /// <summary>
@@ -37,8 +37,8 @@ namespace AndroidAccessControl
             toolbar.SetTitle(Resource.String.page_title_participants);
 
             _listView = FindViewById<Android.Widget.ListView>(Resource.Id.searchListView);
-            _button1 = FindViewById<Android.Widget.Button>(Resource.Id.btnOK);
-            _button2 = FindViewById<Android.Widget.Button>(Resource.Id.btnOk2);
+            _checkinButton = FindViewById<Android.Widget.Button>(Resource.Id.btnOK);
+            _checkoutButton = FindViewById<Android.Widget.Button>(Resource.Id.btnOk2);
 
             _barcode = Intent.GetStringExtra("barcode");
 
@@ -59,15 +59,15 @@ namespace AndroidAccessControl
         /// </summary>
         protected void OnListClick(object sender, Android.Widget.AdapterView.ItemClickEventArgs e)
         {
-            var loc = _dataContent.Details[e.Position];
+            var detail = _dataContent.Details[e.Position];
 
             var intent = new Android.Content.Intent(this, typeof(Participant));
             intent.PutExtra("orderID", _dataContent.OrderID);
-            intent.PutExtra("detailID", loc.OrderDetailID);
+            intent.PutExtra("detailID", detail.OrderDetailID);
             intent.PutExtra("orderdate", _dataContent.OrderDate.ToNeutralString());
             // The detail screen reads the tapped line from ApplicationManager and not from the
             // intent, so it has to be stored before StartActivity.
-            ApplicationManager.Instance.LastBarcodeDetail = loc;
+            ApplicationManager.Instance.LastBarcodeDetail = detail;
             StartActivity(intent);
         }
 
@@ -79,8 +79,8 @@ namespace AndroidAccessControl
         {
             base.OnResume();
             _listView.ItemClick += OnListClick;
-            _button1.Click += SetEntryStatusCheckin;
-            _button2.Click += SetEntryStatusCheckOut;
+            _checkinButton.Click += SetEntryStatusCheckin;
+            _checkoutButton.Click += SetEntryStatusCheckOut;
         }
 
 
@@ -88,8 +88,8 @@ namespace AndroidAccessControl
         {
             base.OnPause();
             _listView.ItemClick -= OnListClick;
-            _button1.Click -= SetEntryStatusCheckin;
-            _button2.Click -= SetEntryStatusCheckOut;
+            _checkinButton.Click -= SetEntryStatusCheckin;
+            _checkoutButton.Click -= SetEntryStatusCheckOut;
         }
 
         private void SetEntryStatusCheckin(object sender, EventArgs e)
@@ -140,37 +140,37 @@ namespace AndroidAccessControl
         /// <summary>
         /// Picks the buttons from the order status: all checked in shows only check-out, none
         /// checked in shows only check-in, partial shows both, and any other status hides both. A
-        /// single visible button gets -1 (match parent) in both directions.
+        /// single visible button matches its parent in both directions.
         /// </summary>
         private void SetStatus()
         {
             if (_dataContent.Status == BarcodeOrderStatus.AllCheckedIn)
             {
-                _button2.Visibility = Android.Views.ViewStates.Visible;
-                _button2.LayoutParameters = new Android.Widget.LinearLayout.LayoutParams(-1, -1);
-                _button1.Visibility = Android.Views.ViewStates.Gone;
+                _checkoutButton.Visibility = Android.Views.ViewStates.Visible;
+                _checkoutButton.LayoutParameters = new Android.Widget.LinearLayout.LayoutParams(Android.Views.ViewGroup.LayoutParams.MatchParent, Android.Views.ViewGroup.LayoutParams.MatchParent);
+                _checkinButton.Visibility = Android.Views.ViewStates.Gone;
             }
             else if (_dataContent.Status == BarcodeOrderStatus.NotCheckedIn)
             {
-                _button1.Visibility = Android.Views.ViewStates.Visible;
-                _button1.LayoutParameters = new Android.Widget.LinearLayout.LayoutParams(-1, -1);
-                _button2.Visibility = Android.Views.ViewStates.Gone;
+                _checkinButton.Visibility = Android.Views.ViewStates.Visible;
+                _checkinButton.LayoutParameters = new Android.Widget.LinearLayout.LayoutParams(Android.Views.ViewGroup.LayoutParams.MatchParent, Android.Views.ViewGroup.LayoutParams.MatchParent);
+                _checkoutButton.Visibility = Android.Views.ViewStates.Gone;
             }
             else if (_dataContent.Status == BarcodeOrderStatus.PartialCheckin)
             {
-                _button1.Visibility = Android.Views.ViewStates.Visible;
-                _button2.Visibility = Android.Views.ViewStates.Visible;
+                _checkinButton.Visibility = Android.Views.ViewStates.Visible;
+                _checkoutButton.Visibility = Android.Views.ViewStates.Visible;
 
-                // -2 is wrap content for the width, so in the partial state the two buttons share
-                // the row. One LayoutParams object is used by both buttons.
-                var layoutParameters = new Android.Widget.LinearLayout.LayoutParams(-2, -1);
-                _button1.LayoutParameters = layoutParameters;
-                _button2.LayoutParameters = layoutParameters;
+                // The width wraps the content, so in the partial state the two buttons share the
+                // row. One LayoutParams object is used by both buttons.
+                var layoutParameters = new Android.Widget.LinearLayout.LayoutParams(Android.Views.ViewGroup.LayoutParams.WrapContent, Android.Views.ViewGroup.LayoutParams.MatchParent);
+                _checkinButton.LayoutParameters = layoutParameters;
+                _checkoutButton.LayoutParameters = layoutParameters;
             }
             else
             {
-                _button1.Visibility = Android.Views.ViewStates.Gone;
-                _button2.Visibility = Android.Views.ViewStates.Gone;
+                _checkinButton.Visibility = Android.Views.ViewStates.Gone;
+                _checkoutButton.Visibility = Android.Views.ViewStates.Gone;
             }
         }
 

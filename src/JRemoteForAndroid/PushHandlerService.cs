@@ -26,8 +26,8 @@ namespace JRemoteForAndroid
         protected async override void OnRegistered(Context context, string registrationId)
         {
             Log.Verbose("PushSharp-GCM", "GCM Registered: " + registrationId);
-            var uuid = SettingsManager.Instance.DeviceID;
-            var response = await ParticipantService.Instance.RegisterDeviceID(uuid, registrationId, DevicePlatform.Android, true, SettingsManager.Instance.DID);
+            var oldDeviceID = SettingsManager.Instance.DeviceID;
+            var response = await ParticipantService.Instance.RegisterDeviceID(oldDeviceID, registrationId, DevicePlatform.Android, true, SettingsManager.Instance.DID);
             // Stores the new token only after the server call, so that call still sees the
             // previous value; it is stored even when registration fails.
             SettingsManager.Instance.DeviceID = registrationId;
@@ -42,8 +42,7 @@ namespace JRemoteForAndroid
         protected async override void OnUnRegistered(Context context, string registrationId)
         {
             Log.Verbose("PushSharp-GCM", "GCM Unregistered: " + registrationId);
-            var response = await ParticipantService.Instance.UnRegisterDeviceID(registrationId, DevicePlatform.Android, SettingsManager.Instance.DID);
-            var suc = response.IsSuccess;
+            await ParticipantService.Instance.UnRegisterDeviceID(registrationId, DevicePlatform.Android, SettingsManager.Instance.DID);
         }
 
         /// <summary>
@@ -86,14 +85,14 @@ namespace JRemoteForAndroid
             // gives Name "Gala", ID "12", Count "40"; an entry with fewer than three parts throws
             // here.
             var parts = ev.Split(new char[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries);
-            foreach (var s in parts)
+            foreach (var part in parts)
             {
-                var o = new Event();
-                var eve = s.Split(new string[] { "**" }, System.StringSplitOptions.RemoveEmptyEntries);
-                o.Name = eve[0];
-                o.ID = eve[1];
-                o.Count = eve[2];
-                events.Add(o);
+                var pushEvent = new Event();
+                var values = part.Split(new string[] { "**" }, System.StringSplitOptions.RemoveEmptyEntries);
+                pushEvent.Name = values[0];
+                pushEvent.ID = values[1];
+                pushEvent.Count = values[2];
+                events.Add(pushEvent);
             }
 
             createNotification(count, mode, events);
@@ -150,18 +149,18 @@ namespace JRemoteForAndroid
 
             // The summary is formatted with the number of events and the overall count from the
             // message.
-            var s1 = string.Format(this.Resources.GetString(Resource.String.countEvents), events.Count, count);
+            var summary = string.Format(this.Resources.GetString(Resource.String.countEvents), events.Count, count);
 
             if (multipleEvents)
             {
-                builder.SetContentText(s1);
+                builder.SetContentText(summary);
                 var inboxStyle = new NotificationCompat.InboxStyle();
                 inboxStyle.SetBigContentTitle(mod);
-                inboxStyle.SetSummaryText(s1);
+                inboxStyle.SetSummaryText(summary);
                 foreach (var ev in events)
                 {
-                    var s2 = string.Format("({0}) {1}", ev.Count, ev.Name);
-                    inboxStyle.AddLine(s2);
+                    var line = string.Format("({0}) {1}", ev.Count, ev.Name);
+                    inboxStyle.AddLine(line);
                 }
                 builder.SetStyle(inboxStyle);
             }

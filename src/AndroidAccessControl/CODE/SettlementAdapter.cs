@@ -117,7 +117,6 @@ namespace AndroidAccessControl.CODE
                 {
                     _txtViewGrossTitle.SetText(context.Resources.GetString(Resource.String.order_gross), TextView.BufferType.Normal);
                     _txtViewNetTitle.SetText(context.Resources.GetString(Resource.String.order_net), TextView.BufferType.Normal);
-                    _txtViewNetTitle.SetText(context.Resources.GetString(Resource.String.order_net), TextView.BufferType.Normal);
                     _txtViewAccountTitle.SetText(context.Resources.GetString(Resource.String.account), TextView.BufferType.Normal);
                 }
 

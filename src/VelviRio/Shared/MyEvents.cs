@@ -30,18 +30,18 @@ namespace VelviRio.Shared
 
         public void AddSelectedEvent(int id, string name)
         {
-            SelectedEvent log = GetSelectedEvent(id);
+            SelectedEvent selected = GetSelectedEvent(id);
 
             // An id that is already stored is left as it is, and the new name is ignored.
-            if (log == null)
+            if (selected == null)
             {
-                log = new SelectedEvent()
+                selected = new SelectedEvent()
                 {
                     EventID = id,
                     EventName = name
                 };
 
-                _db.Insert(log);
+                _db.Insert(selected);
             }
         }
 
@@ -75,20 +75,20 @@ namespace VelviRio.Shared
 
         public SortedDictionary<int, SelectedEvent> GetSelectedEvents(SortedDictionary<int, SelectedEvent> dictionary = null)
         {
-            var result1 = dictionary ?? new SortedDictionary<int, SelectedEvent>();
+            var selectedEvents = dictionary ?? new SortedDictionary<int, SelectedEvent>();
 
             var result = _db.Table<SelectedEvent>()
                 .OrderBy(x => x.EventName);
 
-            foreach (SelectedEvent BM in result)
+            foreach (SelectedEvent selected in result)
             {
                 // Add throws if the dictionary already holds this EventID, so a dictionary passed
                 // in must not share ids with the table. Entries end up ordered by EventID, not by
                 // the name order of the query.
-                result1.Add(BM.EventID, BM);
+                selectedEvents.Add(selected.EventID, selected);
             }
 
-            return result1;
+            return selectedEvents;
         }
 
         public List<SelectedEvent> GetSelectedEventsAsList()
@@ -174,8 +174,7 @@ namespace VelviRio.Shared
 
         public WatchedEvent GetEvent(int eventID)
         {
-            var result= _db.Table<WatchedEvent>().Where(s => s.EventID == eventID).FirstOrDefault();
-            return result;
+            return _db.Table<WatchedEvent>().Where(s => s.EventID == eventID).FirstOrDefault();
         }
     }
 }

@@ -634,7 +634,7 @@ namespace VelviRio.Shared
 
 
 
-        public async System.Threading.Tasks.Task<Response> RemoveFavoriteEvent(int favoriteID)
+        public async Task<Response> RemoveFavoriteEvent(int favoriteID)
         {
             var query = PathManager.PrepareQuery(string.Format("removefavorite?favoriteID={0}", favoriteID));
             var connect = new WsConnect("NotificationResponse");
@@ -664,7 +664,7 @@ namespace VelviRio.Shared
         }
 
 
-        public async System.Threading.Tasks.Task<AddFavoriteResponse> AddFavoriteEvent(int eventID)
+        public async Task<AddFavoriteResponse> AddFavoriteEvent(int eventID)
         {
             var query = PathManager.PrepareQuery(string.Format("addfavorite?eventID={0}", eventID));
             var connect = new WsConnect("AddFavoriteResponse");
@@ -691,7 +691,7 @@ namespace VelviRio.Shared
             return result;
         }
 
-        public async System.Threading.Tasks.Task<NotificationResponse> RegisterDeviceID(string oldDeviceID,string newDeviceID, DevicePlatform platform, bool ukVersion, int did = 0)
+        public async Task<NotificationResponse> RegisterDeviceID(string oldDeviceID,string newDeviceID, DevicePlatform platform, bool ukVersion, int did = 0)
         {
             var res = new NotificationResponse();
             // The version flag is inverted: ukVersion true is sent as 0 and false as 1. did
@@ -715,10 +715,6 @@ namespace VelviRio.Shared
                 res.Error = new Error("", ErrorMode.NoResults);
             }
 
-            var result = new Response();
-
-
-            VerifyAndParseWebResponse(response, result, false);
             return res;
         }
 
@@ -752,7 +748,7 @@ namespace VelviRio.Shared
         }
 
 
-        public async System.Threading.Tasks.Task<Response> UpdateDeviceData(string deviceID, int platform, int language, bool enablePush)
+        public async Task<Response> UpdateDeviceData(string deviceID, int platform, int language, bool enablePush)
         {
             // enablePush is formatted by string.Format as "True" or "False", unlike
             // SetEventPushOptions, which sends its flags as 1 or 0.
