@@ -130,11 +130,11 @@ namespace AndroidAccessControl
         private void InitView()
         {
             string eventName = String.Empty;
-            var settings = AndroidAccessControl.CODE.SettingsManager.Instance;
+            var settings = SettingsManager.Instance;
 
             // An EventID of zero or less means no event is chosen, and any stale name is then
             // ignored.
-            if ((settings.EventID > 0))
+            if (settings.EventID > 0)
             {
                 eventName = settings.EventName;
             }

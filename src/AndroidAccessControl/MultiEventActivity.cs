@@ -133,7 +133,7 @@ namespace AndroidAccessControl
                     _selectedItems.Remove(currentItem.EventID);
                 }
             }
-            mode.Title = ($"{_selectedItems.Count} events selected");
+            mode.Title = $"{_selectedItems.Count} events selected";
         }
 
         protected override void OnResume()

@@ -341,7 +341,7 @@ namespace AndroidAccessControl.Activities
 
                 // Example: 30 participants with 12 checked in shows 18 not checked in.
                 var noCheck = data.ParticipantCount - data.CheckinCount;
-                _textNoAccessCount.Text = (noCheck).ToString();
+                _textNoAccessCount.Text = noCheck.ToString();
                 if(noCheck > 0)
                 {
                     _textNoAccessCount.SetTextColor(this.Resources.GetColor(Resource.Color.avcRed));

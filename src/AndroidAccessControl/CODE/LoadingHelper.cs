@@ -154,7 +154,7 @@ namespace AndroidAccessControl.CODE
             public override void OnAnimationEnd(Animator animation)
             {
                 base.OnAnimationEnd(animation);
-                (_hideView.Target as View).Visibility = (ViewStates.Gone);
+                (_hideView.Target as View).Visibility = ViewStates.Gone;
             }
         }
     }

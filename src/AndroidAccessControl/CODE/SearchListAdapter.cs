@@ -133,7 +133,7 @@ namespace AndroidAccessControl.CODE
                     async (s, e) =>
                     {
 
-                        var checkin = _data.Status == (BarcodeStatus.OK);
+                        var checkin = _data.Status == BarcodeStatus.OK;
 
                         var resp = await ParticipantService.Instance.ChangeSingleEntryStatus(_data.OrderDetailID, checkin, eventIDs);
                         if (resp.IsSuccess)
@@ -142,7 +142,7 @@ namespace AndroidAccessControl.CODE
 
                             if (checkin)
                             {
-                                _data.CheckInDate = (DateTime.Now);
+                                _data.CheckInDate = DateTime.Now;
                             }
                             var txtToast = string.Empty;
 
