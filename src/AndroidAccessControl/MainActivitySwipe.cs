@@ -10,7 +10,6 @@ using Android.Support.V7.Widget;
 using Android.Support.Design.Widget;
 using Android.App;
 using Android.Support.V7.App;
-using Java.Util;
 using VelviRio.Shared;
 using Newtonsoft.Json;
 

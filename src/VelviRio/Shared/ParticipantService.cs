@@ -853,7 +853,7 @@ namespace VelviRio.Shared
 
                 // Details and prices are only parsed when an order with a positive ID came back;
                 // an ID of 0 means no order matched the barcode.
-                if (result!=null && result.OrderID > 0)
+                if (result.OrderID > 0)
                 {
                     result.Details = (from x in response.ResponseXml.Element("BarcodeResult").Element("BarcodeDetails").Elements("BarcodeDetail")
                                       select new BarCodeDetail
